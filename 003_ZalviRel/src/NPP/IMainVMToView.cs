@@ -1,0 +1,32 @@
+using driver_config_common.src.Driver;
+using driver_config_common.src.Driver.Features;
+using driver_config_common.src.Driver.IO.InfineonNLM;
+using driver_config_common.src.DriverInterfaces.NFC;
+using driver_config_common.src.driver_tests.Features.CounterFeature;
+using ZalviRel;
+using ZalviRel.Printing;
+using ZalviRel.UI;
+using ElvotraUtils;
+using MS.WindowsAPICodePack.Internal;
+using NLog;
+using System.Collections.Immutable;
+using System.IO.Ports;
+using System.Windows;
+using System.Windows.Threading;
+using System.Speech.Synthesis;
+using System.Media;
+using driver_config_common.src.Driver.IO;
+using driver_config_common.src.Driver.Config;
+using driver_config_common.src.Driver.Formats.Json;
+using ZalviRel.ViewModels;
+
+namespace NPP
+{
+    internal interface IMainVMToView
+    {
+        /// <summary>
+        /// The view calls this once its window has finished rendering.
+        /// </summary>
+        void WindowRenderingComplete(); //from View to VM
+    }
+}

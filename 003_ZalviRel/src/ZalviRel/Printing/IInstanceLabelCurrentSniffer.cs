@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+using driver_config_common.src.Driver.ChannelHasher;
+using driver_config_common.src.Driver.Config;
+using driver_config_common.src.DriverInterfaces.ControlGear;
+using ZalviRel.UI;
+using NLog;
+
+namespace ZalviRel.Printing
+{
+    public interface IInstanceLabelCurrentSniffer
+    {
+        /// <summary>
+        /// Reads the label current from one instance's variables, keyed by name.
+        /// </summary>
+        ChannelLabelCurrentValue GetCurrent(Dictionary<string, object> variables);
+    }
+}

@@ -1,0 +1,16 @@
+using System.Windows;
+using ZalviRel.UI;
+using Microsoft.Win32;
+using driver_config_common.src.Driver;
+using driver_config_common.src.Driver.Overlay.FileHandling;
+
+namespace ZalviRel.UI
+{
+    internal interface IBatchSizeSettingsProvider
+    {
+        /// <summary>
+        /// Shows a popup and returns the batch size the user chose.
+        /// </summary>
+        BatchSizeSettings PopupBatchSizeSettings();
+    }
+}
