@@ -60,3 +60,54 @@ namespace driver_config_common
     }
 
 }
+
+namespace driver_config_common
+{
+    /// <summary>
+    /// The device descriptions file: the products by GTIN, and the feature groups they are made of.
+    /// </summary>
+    public class AppConfigDefinition
+    {
+        [Newtonsoft.Json.JsonProperty("devices", Required = Newtonsoft.Json.Required.Always)]
+        public System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<src.Driver.ProductDescription>> devices { get; set; }
+
+        [Newtonsoft.Json.JsonProperty("featureGroups", Required = Newtonsoft.Json.Required.Always)]
+        public System.Collections.Immutable.ImmutableDictionary<string, src.Driver.Features.FeatureGroup> featureGroups { get; set; }
+    }
+
+    public class FileObjectStore : IFileObjectStore
+    {
+        public static readonly string DeviceDescriptionsFileName = "devices.json";
+
+        private readonly IFileNames fileNames;
+
+        public FileObjectStore(IFileNames fileNames)
+        {
+            this.fileNames = fileNames;
+        }
+
+        public event System.Action OnFilesUpdated;
+
+        public LanguageDefinition language { get; private set; }
+        public AppConfigDefinition deviceDescriptions { get; private set; }
+        public bool overrideDeviceDescriptions { get; private set; }
+        public bool has_loaded { get; private set; }
+
+        /// <summary>
+        /// Reads the override file when there is one, else the copy kept up to date in the user's
+        /// folder, else the one installed with the program. A missing or broken file throws.
+        /// </summary>
+        public void LoadFiles()
+        {
+            overrideDeviceDescriptions = System.IO.File.Exists(fileNames.OverrideDeviceConfigPath);
+            string path = overrideDeviceDescriptions ? fileNames.OverrideDeviceConfigPath
+                : System.IO.File.Exists(fileNames.ReadableDeviceConfigPath) ? fileNames.ReadableDeviceConfigPath
+                : System.IO.Path.Combine(fileNames.InstallationConfigFilesPath, DeviceDescriptionsFileName);
+
+            deviceDescriptions = Newtonsoft.Json.JsonConvert.DeserializeObject<AppConfigDefinition>(System.IO.File.ReadAllText(path));
+            language = new LanguageDefinition();
+            has_loaded = true;
+            OnFilesUpdated?.Invoke();
+        }
+    }
+}

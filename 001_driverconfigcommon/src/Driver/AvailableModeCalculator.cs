@@ -6,12 +6,12 @@ namespace driver_config_common.src.Driver
     public class AvailableModeCalculator {
 
         /// <summary>
-        /// TransactableAllModes allows every mode that has a description. The dual-channel and
+        /// AllParametersAccessible allows every mode that has a description. The dual-channel and
         /// tunable-white cases each pair their own mode with Default. Any other value throws.
         /// </summary>
         public IEnumerable<DriverMode> GetTransactableModes(ProductDescription productDescription, ParameterAccessibility parameterAccessibility)
         {
-            if (parameterAccessibility == ParameterAccessibility.TransactableAllModes)
+            if (parameterAccessibility == ParameterAccessibility.AllParametersAccessible)
             {
                 return productDescription.ModeDescriptions.Keys;
             }

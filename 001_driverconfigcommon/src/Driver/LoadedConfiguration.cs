@@ -23,6 +23,7 @@ namespace driver_config_common.src.Driver
     {
         Instance1,
         Instance2,
-        Shared
+        Shared,
+        Instance0
     }
 }

@@ -8,12 +8,12 @@ namespace driver_config_common.src.Driver
     /// </summary>
     public interface IProductDescriptionLoader
     {
-        (ProductDescription, ParameterMap) ReadDeviceDescriptionWhenReadingDevice(long gtin, DriverSoftwareVersion swVersion, MemMapVersions mapV);
+        (ProductDescription productDescription, ParameterMap parameterMap) ReadDeviceDescriptionWhenReadingDevice(long gtin, DriverSoftwareVersion swVersion, MemMapVersions mapV);
     }
 
     public interface IProductDescriptionProvider
     {
-        (bool, string) FindConfigurationVersion(long gtinLong, DriverSoftwareVersion swVersion);
+        (bool is_versioned, string product_version) FindConfigurationVersion(long gtinLong, DriverSoftwareVersion swVersion);
         ProductDescription GetDeviceInfo(long gtin, DriverSoftwareVersion swVersion);
         bool IsKnownGTIN(long gtin);
     }

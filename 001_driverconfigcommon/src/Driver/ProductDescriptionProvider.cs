@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Collections.Generic;
-using driver_config_common.src.DeviceDescription;
 using NLog;
 
 namespace driver_config_common.src.Driver

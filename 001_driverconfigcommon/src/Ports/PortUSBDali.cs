@@ -146,7 +146,7 @@ namespace driver_config_common.Ports
             }
             try
             {
-                NativeMethods.HidD_SetOutputReport(this.m_deviceHandle, this.m_outputReportBuffer, 38);
+                NativeMethods.HidD_SetOutputReport(this.m_deviceHandle, this.m_outputReportBuffer, this.m_outputReportBuffer.Length);
 
             }
             catch (ArgumentNullException e) {

@@ -56,7 +56,7 @@ namespace Elvotra
 		public UploadVerifyResult NFCAutomaticUpload(IElvotraTag tag, Action<long> uploadStarted, Action verifyStarted)
 		{
 			long serial; ProductDescription productDescription;
-			INFCBuffer toDevice; DeviceParameterMaps.ParameterMap parameterMap;
+			INFCBuffer toDevice; ParameterMap parameterMap;
 			try
 			{
 				var gtin = tag.GetGtin(true);
@@ -71,16 +71,16 @@ namespace Elvotra
 				return UploadVerifyResult.FailureDownload;
 			}
 
-			if (checkDriverVia == CheckDriverProgrammingStatusBy.DriverConfiguration)
+			if (checkDriverVia == CheckDriverProgrammingStatusBy.ComparingDriverConfig)
 			{
 				var preConfigDriverConfiguration = ReadParameters(productDescription, new HardwareInterfaces(null, toDevice), parameterMap, () => IncompatibleConnectorModeFound?.Invoke(serial));
 
 				//check driver against current configuration
-				var modes_available = availableModeCalculator.GetTransactableModes(productDescription, ParameterAccessibility.TotalBufferAccess);
+				var modes_available = availableModeCalculator.GetTransactableModes(productDescription, ParameterAccessibility.AllParametersAccessible);
 				var pre_config_driver_mode = driverModeFinder.GetDriverMode(productDescription.MultiModeBootstrapInfo, preConfigDriverConfiguration);
-				// Only modes marked NA or the mode the driver is in now are compared. Settings for
+				// Only the Default mode and the mode the driver is in now are compared. Settings for
 				// other modes don't stop the skip.
-				var all_defined_modes = modes_available.Where(m => m == DriverMode.NA || m == pre_config_driver_mode);
+				var all_defined_modes = modes_available.Where(m => m == DriverMode.Default || m == pre_config_driver_mode);
 
 				if (DoVerifyOf(mainConfig, all_defined_modes, preConfigDriverConfiguration, productDescription))
 				{
@@ -98,16 +98,16 @@ namespace Elvotra
 			uploadStarted?.Invoke(serial);
 			// Changes go into toDevice's buffer. Only its recorded modifications are sent to the
 			// tag below. modes_uploaded limits what is verified later.
-			var (uploaded, modes_uploaded) = uvpUploader.UploadTo(productDescription, mainConfig, new HardwareInterfaces(null, toDevice), ParameterAccessibility.TotalBufferAccess, parameterMap);
+			var (uploaded, modes_uploaded) = uvpUploader.UploadTo(productDescription, mainConfig, new HardwareInterfaces(null, toDevice), ParameterAccessibility.AllParametersAccessible, parameterMap);
 			if (!uploaded)
 			{
 				return UploadVerifyResult.FailureUpload;
 			}
 
 			var bp = new BlockProtector();
-			// For non-Silvair maps, blocks are protected, and the second flag says whether the tag
-			// reports no UniParameterMapId. For Silvair maps both arguments are false/null.
-			var readOnly = bp.GetReadOnly(productDescription.ParamMemMapInformation?.MemMapVendor != MemoryMapVendor.Silvair, productDescription.ParamMemMapInformation?.MemMapVendor != MemoryMapVendor.Silvair ? (bool?)tag.GetMapVersions(true)?.UniParameterMapId == null : null);
+			// For ST tags (any map but Infineon NLM), the second flag says whether the tag reports
+			// no UniParameterMapId. For Infineon NLM maps the arguments are false/null.
+			var readOnly = bp.GetReadOnly(productDescription.ParamMemMapInformation?.MemMapVendor != MemoryMapVendor.InfineonNLM, productDescription.ParamMemMapInformation?.MemMapVendor != MemoryMapVendor.InfineonNLM ? (bool?)(tag.GetMapVersions(true)?.UniParameterMapId == null) : null);
 
 			// Only blocks that differ from the originally read buffer and are not read-only are
 			// written.
@@ -173,12 +173,12 @@ namespace Elvotra
 		private static Logger logger = LogManager.GetCurrentClassLogger();
 
 		/// <summary>
-		/// Silvair maps get the vendor flag. found_invalid_connector_mode reports an incompatible
+		/// Infineon NLM maps get the vendor flag. found_invalid_connector_mode reports an incompatible
 		/// connector mode for this serial.
 		/// </summary>
-		private Dictionary_of_modes ReadParameters(ProductDescription productDescription, IHardwareInterfaces hw, DeviceParameterMaps.ParameterMap map, Action found_invalid_connector_mode)
+		private Dictionary_of_modes ReadParameters(ProductDescription productDescription, IHardwareInterfaces hw, ParameterMap map, Action found_invalid_connector_mode)
 		{
-			return paramDownloader.ReadMainConfig(productDescription, hw, ParameterAccessibility.TotalBufferAccess, null, productDescription.ParamMemMapInformation?.MemMapVendor == MemoryMapVendor.Silvair, true, map, found_invalid_connector_mode);
+			return paramDownloader.ReadMainConfig(productDescription, hw, ParameterAccessibility.AllParametersAccessible, null, productDescription.ParamMemMapInformation?.MemMapVendor == MemoryMapVendor.InfineonNLM, true, map, found_invalid_connector_mode);
 		}
 	}
 }

@@ -85,36 +85,7 @@ namespace NPP
                     return configLoadState;
                 }
 
-                IUniversalParameterUploader uploader = null;
-                // Infineon memory maps get the full-parameter NFC uploader. A null
-                // ParamMemMapInformation falls through to the group-based uploader.
-                if (productDescription.ParamMemMapInformation?.MemMapVendor == MemoryMapVendor.Infineon)
-                {
-                    uploader =
-                        new InfineonNFCFullParameterUploader(files.deviceDescriptions.featureGroups);
-                }
-
-                else
-                {
-                    var availableModeCalculator = new AvailableModeCalculator();
-                    var groupUploader = new GroupUploader(parser);
-                    uploader = new UniversalParameterUploader(
-                        availableModeCalculator,
-                        groupUploader,
-                        (requirements) =>
-                        {
-                            (IEnumerable<string> groups, ScriptGroupSelection modeSelection) = requirements;
-                            // Maps the requested groups and mode selection to matching write
-                            // scripts. Only the first item of each match is used.
-                            var chosenGroups =
-                                store.GetTxInfoMatchingMultipleGroupIdentifiers(groups, modeSelection);
-                            return ScriptChooser.GetWriteScripts(
-                                chosenGroups.Select(e => e.Item1), true
-                                );
-                        },
-                        modeFinder
-                        );
-                }
+                IUniversalParameterUploader uploader = CreateUploader(productDescription, files, store, parser, modeFinder);
 
                 var singleUploader = singleAutoUploaderFactory.CreateSingleAutoUploader(
                     modeConfigs,
@@ -141,9 +112,9 @@ namespace NPP
                     new AutoUploader.UploadVerifyResultConverter(),
                     1);
 
-                autoUploader.ReadyToUploadDriversFound += () => { console.WriteLine("Compatible driver to program found ", ConsoleSeverity.INFO); };
-                autoUploader.UploadStarted += (uint dev_index, long serial) => { console.WriteLine($"Upload started to driver serial number {serial}", ConsoleSeverity.INFO); };
-                autoUploader.VerifyStarted += (uint dev_index) => { console.WriteLine($"Configuration verification started", ConsoleSeverity.INFO); }; ;
+                autoUploader.ReadyToUploadDriversFound += () => { console.WriteLine("Compatible driver to program found ", ConsoleSeverity.Normal); };
+                autoUploader.UploadStarted += (uint dev_index, long serial) => { console.WriteLine($"Upload started to driver serial number {serial}", ConsoleSeverity.Normal); };
+                autoUploader.VerifyStarted += (uint dev_index) => { console.WriteLine($"Configuration verification started", ConsoleSeverity.Normal); }; ;
 
                 if (!settings.ScanningModeRequested)
                 {
@@ -165,6 +136,45 @@ namespace NPP
         }
 
         /// <summary>
+        /// Picks the uploader for the product's memory map; the window uses the same one.
+        /// </summary>
+        internal static IUniversalParameterUploader CreateUploader(ProductDescription productDescription, IFileObjectStore files,
+            IFeaturegroupTransactionInfoStore store, IParser parser, DriverModeFinder modeFinder)
+        {
+            IUniversalParameterUploader uploader = null;
+            // Infineon memory maps get the full-parameter NFC uploader. A null
+            // ParamMemMapInformation falls through to the group-based uploader.
+            if (productDescription.ParamMemMapInformation?.MemMapVendor == MemoryMapVendor.InfineonNLM)
+            {
+                uploader =
+                    new InfineonNFCFullParameterUploader(files.deviceDescriptions.featureGroups);
+            }
+
+            else
+            {
+                var availableModeCalculator = new AvailableModeCalculator();
+                var groupUploader = new GroupUploader(parser);
+                uploader = new UniversalParameterUploader(
+                    availableModeCalculator,
+                    groupUploader,
+                    (requirements) =>
+                    {
+                        (IEnumerable<string> groups, ScriptGroupSelection modeSelection) = requirements;
+                        // Maps the requested groups and mode selection to matching write
+                        // scripts. Only the first item of each match is used.
+                        var chosenGroups =
+                            store.GetTxInfoMatchingMultipleGroupIdentifiers(groups, modeSelection);
+                        return ScriptChooser.GetWriteScripts(
+                            chosenGroups.Select(e => e.Item1), true
+                            );
+                    },
+                    modeFinder
+                    );
+            }
+            return uploader;
+        }
+
+        /// <summary>
         /// Polls the adapter until Escape. previous_result suppresses repeated messages while the
         /// same driver stays on the adapter.
         /// </summary>
@@ -176,7 +186,7 @@ namespace NPP
             AutoUploader.AutoUploadResult previous_result = AutoUploader.AutoUploadResult.NoTags;
             DateTime last_update = DateTime.MinValue;
 
-            console.WriteLine("Press ESC to stop", ConsoleSeverity.INFO);
+            console.WriteLine("Press ESC to stop", ConsoleSeverity.Normal);
 
             // Short-circuit keeps the loop from blocking: ReadKey runs only when a key is waiting.
             // Any key other than Escape is read, discarded and ignored.
@@ -208,8 +218,8 @@ namespace NPP
                                     all_programmed_serials.Add(tagresult.Serial);
                                 }
                             }
-                            console.WriteLine("Verify ok!", ConsoleSeverity.SUCCESS);
-                            console.WriteLine("Please remove driver", ConsoleSeverity.INFO);
+                            console.WriteLine("Verify ok!", ConsoleSeverity.Success);
+                            console.WriteLine("Please remove driver", ConsoleSeverity.Normal);
                             previous_result = AutoUploader.AutoUploadResult.Success;
                             break;
                         case AutoUploader.AutoUploadResult.NoTags:
@@ -219,7 +229,7 @@ namespace NPP
                             if (previous_result == AutoUploader.AutoUploadResult.SameTags ||
                                 previous_result == AutoUploader.AutoUploadResult.NotCompatible)
                             {
-                                console.WriteLine("Driver removed, waiting for next driver", ConsoleSeverity.INFO);
+                                console.WriteLine("Driver removed, waiting for next driver", ConsoleSeverity.Normal);
                             }
                             previous_result = AutoUploader.AutoUploadResult.NoTags;
                             // After an empty poll, the next call receives null instead of the last
@@ -236,7 +246,7 @@ namespace NPP
                         // unchanged. They are reported again on every poll while the condition
                         // lasts.
                         case AutoUploader.AutoUploadResult.WrongNumberOfTags:
-                            console.WriteLine("Wrong number of drivers detected", ConsoleSeverity.WARNING);
+                            console.WriteLine("Wrong number of drivers detected", ConsoleSeverity.Warning);
                             break;
                         case AutoUploader.AutoUploadResult.NotCompatible:
                             // The warning prints once per placement of an incompatible driver, not
@@ -244,15 +254,15 @@ namespace NPP
                             if (previous_result != AutoUploader.AutoUploadResult.NotCompatible)
                             {
                                 console.WriteLine("Detected driver is not compatible with loaded configuration. Please remove and try again.",
-                                    ConsoleSeverity.WARNING);
+                                    ConsoleSeverity.Warning);
                             }
                             previous_result = AutoUploader.AutoUploadResult.NotCompatible;
                             break;
                         case AutoUploader.AutoUploadResult.OtherError:
-                            console.WriteLine($"Other error occured", ConsoleSeverity.ERROR);
+                            console.WriteLine($"Other error occured", ConsoleSeverity.Fail);
                             break;
                         case AutoUploader.AutoUploadResult.SomeFailures:
-                            console.WriteLine($"Driver upload failed to driver. Trying again.", ConsoleSeverity.ERROR);
+                            console.WriteLine($"Driver upload failed to driver. Trying again.", ConsoleSeverity.Fail);
                             break;
                     };
                 }
@@ -293,24 +303,24 @@ namespace NPP
             {
                 case AutoUploader.AutoUploadResult.Success:
                     tags_set_written_by_session_during_latest_poll = auto_upload_response.uploadResults.Select(e => e.Serial).ToList();
-                    console.WriteLine("Verify ok!", ConsoleSeverity.SUCCESS);
+                    console.WriteLine("Verify ok!", ConsoleSeverity.Success);
                     return ZalviRel.ProgramReturnCodes.SUCCESS;
                 case AutoUploader.AutoUploadResult.NoTags:
-                    console.WriteLine("No drivers detected by NFC adapter", ConsoleSeverity.INFO);
+                    console.WriteLine("No drivers detected by NFC adapter", ConsoleSeverity.Normal);
                     return ZalviRel.ProgramReturnCodes.ERROR_DALI_BUS_EMPTY;
                 case AutoUploader.AutoUploadResult.WrongNumberOfTags:
-                    console.WriteLine("Wrong number of drivers detected", ConsoleSeverity.WARNING);
+                    console.WriteLine("Wrong number of drivers detected", ConsoleSeverity.Warning);
                     return ZalviRel.ProgramReturnCodes.ERROR_MULTIPLE_RESPONSE;
                 case AutoUploader.AutoUploadResult.NotCompatible:
                     console.WriteLine("Detected driver is not compatible with loaded configuration.",
-                        ConsoleSeverity.WARNING);
+                        ConsoleSeverity.Warning);
                     return ZalviRel.ProgramReturnCodes.ERROR_DEVICE_NOT_COMPATIBLE;
                 case AutoUploader.AutoUploadResult.SomeFailures:
-                    console.WriteLine($"Driver upload failed to driver.", ConsoleSeverity.ERROR);
+                    console.WriteLine($"Driver upload failed to driver.", ConsoleSeverity.Fail);
                     return ZalviRel.ProgramReturnCodes.ERROR_UNKNOWN;
                 case AutoUploader.AutoUploadResult.OtherError:
                 default:
-                    console.WriteLine($"Other error occured", ConsoleSeverity.ERROR);
+                    console.WriteLine($"Other error occured", ConsoleSeverity.Fail);
                     return ZalviRel.ProgramReturnCodes.ERROR_UNKNOWN;
             };
         }
@@ -327,18 +337,18 @@ namespace NPP
             if (ports.Count() == 0)
             {
                 console.WriteLine("No compatible NFC adapter was found. Exiting.",
-                    ConsoleSeverity.ERROR);
+                    ConsoleSeverity.Fail);
                 return null;
             }
 
             if (ports.Count() > 1)
             {
                 console.WriteLine("More than one NFC adapter was found. Please connect only one, and try again.",
-                    ConsoleSeverity.WARNING);
+                    ConsoleSeverity.Warning);
                 return null;
             }
 
-            console.WriteLine("Found NFC adapter", ConsoleSeverity.INFO);
+            console.WriteLine("Found NFC adapter", ConsoleSeverity.Normal);
 
             return ports.First() as IPortNFC;
         }
@@ -370,17 +380,17 @@ namespace NPP
             {
                 ZalviRel.ProgramReturnCodes returnStatus =
                     ZalviRel.ProgramReturnCodes.ERROR_UNKNOWN;
-                if (error.Error == ConfigurationLoadError.FILE_NOT_FOUND)
+                if (error.Error == ConfigurationLoadError.FileNotFound)
                 {
                     console.WriteLine($"Given configuration file at {fileName} not found",
-                        ConsoleSeverity.ERROR);
+                        ConsoleSeverity.Fail);
                     returnStatus =
                         ZalviRel.ProgramReturnCodes.ERROR_FILE_NOT_FOUND;
                 }
-                else if (error.Error == ConfigurationLoadError.ILLEGAL_FILE_CONTENT)
+                else if (error.Error == ConfigurationLoadError.IllegalFile)
                 {
                     console.WriteLine("Given configuration file could not be parsed",
-                        ConsoleSeverity.ERROR);
+                        ConsoleSeverity.Fail);
                     returnStatus =
                         ZalviRel.ProgramReturnCodes.ERROR_ILLEGAL_CONFIGURATION_FILE;
                 }
@@ -412,7 +422,7 @@ namespace NPP
             string filename = System.IO.Path.GetFileNameWithoutExtension(fileName);
 
             console.WriteLine($"Saved configuration \"{filename}\" for driver {productDescription.Name} loaded succesfully.",
-                ConsoleSeverity.INFO);
+                ConsoleSeverity.Normal);
 
             return (
                 configLoadState: ZalviRel.ProgramReturnCodes.SUCCESS,

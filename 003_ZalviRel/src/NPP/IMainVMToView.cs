@@ -2,12 +2,9 @@ using driver_config_common.src.Driver;
 using driver_config_common.src.Driver.Features;
 using driver_config_common.src.Driver.IO.InfineonNLM;
 using driver_config_common.src.DriverInterfaces.NFC;
-using driver_config_common.src.driver_tests.Features.CounterFeature;
 using ZalviRel;
 using ZalviRel.Printing;
 using ZalviRel.UI;
-using ElvotraUtils;
-using MS.WindowsAPICodePack.Internal;
 using NLog;
 using System.Collections.Immutable;
 using System.IO.Ports;
@@ -17,7 +14,6 @@ using System.Speech.Synthesis;
 using System.Media;
 using driver_config_common.src.Driver.IO;
 using driver_config_common.src.Driver.Config;
-using driver_config_common.src.Driver.Formats.Json;
 using ZalviRel.ViewModels;
 
 namespace NPP

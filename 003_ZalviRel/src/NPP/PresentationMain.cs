@@ -235,6 +235,12 @@ namespace NPP
         private static NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
 
 
+        [STAThread]
+        public static int Main()
+        {
+            return new App().Run();
+        }
+
         public App()
         {
         }
@@ -290,7 +296,7 @@ namespace NPP
                 // only when started from a shell.
                 AttachConsole(-1);
                 Console.WriteLine("Starting up in debug mode");
-                logLevelConfigurator.EnableDownToLevel(LogLevelConfigurator.LogType.file, NLog.LogLevel.Trace);
+                logLevelConfigurator.EnableDownToLevel(LogLevelConfigurator.LogType.File, NLog.LogLevel.Trace);
                 arg_offset += 1;
             }
 

@@ -43,7 +43,7 @@ namespace NPP
             var verifierFunc = new System.Func<Dictionary<DriverMode, Dictionary<GroupInstance, InstanceDescription>>, IConfigurationVerifier>(
                 modeDescriptions => new ConfigurationVerifier(modeDescriptions));
             
-            var bufferOptimizer = new BufferWriteOptimizer();
+            var bufferOptimizer = new BufferWriteOptimizer(4);
             // The same mode calculator instance goes to both the downloader and the uploader, so
             // both work out the available modes the same way.
             var modeAvailabilityCalculator = new AvailableModeCalculator();
@@ -51,23 +51,23 @@ namespace NPP
             // uploader uses it to compare and verify.
             UniversalParameterDownloader dwUploader =
                 new UniversalParameterDownloader(
-                    txInfoStore: txInfoStore,
-                    infineonLoader: new InfineonParameterLoader(),
-                    parser: parser,
-                    featureGroups: featureGroups,
-                    modeCalculator: modeAvailabilityCalculator );
+                    tis: txInfoStore,
+                    ipl: new InfineonParameterLoader(),
+                    p: parser,
+                    fgs: featureGroups,
+                    modeCalc: modeAvailabilityCalculator );
             // The final callback ignores the serial it is given, so the uploader gets no extra
             // per-serial notification from here.
             return new SingleAutoUploader(
-                config: config,
-                descriptionLoader: descriptionLoader,
-                downloader: dwUploader,
-                uploader: upUploader,
-                verifierFunc: verifierFunc,
-                bufferOptimizer: bufferOptimizer,
-                modeCalculator: modeAvailabilityCalculator,
-                checkProgrammed: checkProgrammed,
-                all_programmed_serials: all_programmed_serials,
+                mainConfig: config,
+                pdl: descriptionLoader,
+                uParamDownloader: dwUploader,
+                exec: upUploader,
+                get_cv: verifierFunc,
+                opt: bufferOptimizer,
+                availableModeCalculator: modeAvailabilityCalculator,
+                checkDriverVia: checkProgrammed,
+                all_serials: all_programmed_serials,
                 (serial) => { });
         }
         

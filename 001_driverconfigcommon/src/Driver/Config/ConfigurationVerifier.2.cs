@@ -42,12 +42,14 @@ namespace driver_config_common.src.Driver.Config
 
     public interface IDynamicVariables
     {
-        object GetValue(object key, bool isDynamicVariable = false);
+        object GetValue(object key, bool read_data = false);
         object GetValueNoThrow(object key, bool isDynamicVariable = false);
+        bool GetBoolValue(object key, bool isDynamicVariable = false);
+        byte GetByteValue(object key, bool read_data = false);
         /// <summary>
         /// Returns a nullable byte; what null means is left to the implementation.
         /// </summary>
-        byte? SetValue(string key, object value, bool isNative = false);
+        byte? SetValue(string key, object value, bool save_data = false);
     }
 
     /// <summary>
@@ -58,10 +60,8 @@ namespace driver_config_common.src.Driver.Config
     {
         void Reset();
 
-        bool GetBoolValue(object key, bool isDynamicVariable = false);
-        byte GetByteValue(object key, bool isDynamicVariable = false);
         ushort GetUInt16Value(object key, bool isDynamicVariable = false);
-        long GetLongValue(object key, bool isDynamicVariable = false);
+        long GetLongValue(object key, bool read_data = false);
 
         void RemoveKey(string key);
 

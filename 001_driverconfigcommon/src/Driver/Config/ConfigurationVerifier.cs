@@ -63,9 +63,9 @@ namespace driver_config_common.src.Driver.Config
                 // exist in both configs or the indexers throw KeyNotFoundException.
                 foreach (GroupInstance instance in driverModeDescriptions[mode].Keys)
                 {
-                    // The shared instance is verified only in operational mode or in the mode the
+                    // The shared instance is verified only in the Default mode or in the mode the
                     // driver is currently in.
-                    if (instance == GroupInstance.Shared && mode != DriverMode.Operational && mode != current_driver_mode)
+                    if (instance == GroupInstance.Shared && mode != DriverMode.Default && mode != current_driver_mode)
                     {
                         logger.Debug("Skipping shared instance for mode {}", mode);
                         continue;

@@ -153,7 +153,7 @@ namespace driver_config_common.src.Driver.DeviceParameterMaps
                 InEeprom = nrp.ParameterBlock == NewRawParameterMap.ParameterBlock.eepromParameters;
                 switch (nrp.ParameterInstance)
                 {
-                    case NewRawParameterMap.ParameterInstance.Shared:
+                    case NewRawParameterMap.ParameterInstance.SharedParameter:
                         DaliInstance = GroupInstance.Shared;
                         break;
                     case NewRawParameterMap.ParameterInstance.Instance1:

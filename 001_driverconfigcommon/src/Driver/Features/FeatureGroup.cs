@@ -46,9 +46,9 @@ namespace driver_config_common.src.Driver.Features
         public ParameterLinks IntraGroupParameterLinks { get; set; }
 
         /// <summary>
-        /// Uses the shared serializer settings from the DALI Converter. The result is null for a
+        /// Uses the shared serializer settings of the parameter maps. The result is null for a
         /// JSON null literal.
         /// </summary>
-        public static FeatureGroup FromJson(string json) => JsonConvert.DeserializeObject<FeatureGroup>(json, driver_config_common.src.DriverInterfaces.DALI.Converter.Settings);
+        public static FeatureGroup FromJson(string json) => JsonConvert.DeserializeObject<FeatureGroup>(json, driver_config_common.src.Driver.DeviceParameterMaps.Converter.Settings);
     }
 }

@@ -1,4 +1,3 @@
-using driver_config_common.src.Scripting;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
-using driver_config_common.src.Communication;
 
 namespace driver_config_common.src.Driver.Features
 {

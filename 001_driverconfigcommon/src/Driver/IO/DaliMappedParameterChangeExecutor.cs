@@ -1,6 +1,5 @@
 using System;
 using driver_config_common.src.Driver.DeviceParameterMaps;
-using driver_config_common.src.Driver.Persistence;
 using driver_config_common.src.DriverInterfaces.DALI;
 using NLog;
 

@@ -1,5 +1,4 @@
 using driver_config_common.src.Driver.Config;
-using driver_config_common.src.Driver.Features.FeatureGroup;
 using System;
 using System.Collections.Generic;
 using System.Linq;

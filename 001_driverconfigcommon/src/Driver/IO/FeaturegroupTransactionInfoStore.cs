@@ -1,4 +1,4 @@
-using driver_config_common.src.Driver.Features.FeatureGroup;
+using static driver_config_common.src.Driver.Features.FeatureGroup;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -36,7 +36,7 @@ namespace driver_config_common.src.Driver.IO
         /// Unknown names are ignored, so an empty list is returned when none match. Any other
         /// selection value returns every matching group regardless of type.
         /// </summary>
-        public List<(ScriptGroup,ParameterLinks)> GetTxInfoMatchingMultipleGroupIdentifiers(IEnumerable<string> groupNames, ScriptGroupSelection selection)
+        public List<(ScriptGroup tx_info, ParameterLinks links)> GetTxInfoMatchingMultipleGroupIdentifiers(IEnumerable<string> groupNames, ScriptGroupSelection selection)
         {
             var matchingKVPs = groups_.Where( a => groupNames.Contains(a.Key));
             var matchGroups = matchingKVPs.Select(a => a.Value).ToList();
@@ -45,7 +45,9 @@ namespace driver_config_common.src.Driver.IO
                 matchGroups.RemoveAll(a => a.GroupType == GroupType.SmartData);
             } else if( selection == ScriptGroupSelection.OnlySmartData) {
                 matchGroups.RemoveAll(a => a.GroupType != GroupType.SmartData);
-            } 
+            } else if( selection == ScriptGroupSelection.OnlyRegular) {
+                matchGroups.RemoveAll(a => a.GroupType != GroupType.Regular);
+            }
             var returnItems = matchGroups.Select(a => (a.ScriptGroup, a.ParameterLinks))
                 .ToList();
 

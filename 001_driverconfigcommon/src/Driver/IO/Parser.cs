@@ -3,9 +3,6 @@ namespace driver_config_common.src.Driver.IO
     using driver_config_common.src.Driver.Config;
     using driver_config_common.src.Driver.Parameters;
     using driver_config_common.src.DriverInterfaces.DALI;
-    using driver_config_common.src.DriverInterfaces.Mapped;
-    using driver_config_common.src.DriverInterfaces.Scripts;
-    using driver_config_common.src.DriverInterfaces.VariableModifiers;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using NLog;

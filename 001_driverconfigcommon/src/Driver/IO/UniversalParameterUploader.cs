@@ -75,7 +75,7 @@ namespace driver_config_common.src.Driver.IO
                         internalVariableSelector,
                         exec_scripts,
                         viaNFC,
-                        instanceConfig,
+                        config,
                         instance,
                         after_plugin: false,
                         new NonScriptedExecutor.GroupsEnabled(group_ids)

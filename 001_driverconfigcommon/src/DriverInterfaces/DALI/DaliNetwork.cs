@@ -4,10 +4,8 @@ using System.Linq;
 using System.Reflection;
 using System.Xml.Serialization;
 using driver_config_common.src.Driver;
-using driver_config_common.src.DaliMemoryMap;
 using driver_config_common.Ports;
 using NLog;
-using driver_config_common.src.DriverInterfaces.DALI.InheritedDeviceEndpoint;
 
 namespace driver_config_common.src.DriverInterfaces.DALI
 {

@@ -113,11 +113,12 @@ namespace driver_config_common.src.Ports.USB
             // For port that are not available anymore.
             foreach (string r in removed)
             {
-                foreach (ICompatiblePort port in knownPortList)
+                foreach (ICompatiblePort port in knownSerialPorts)
                 {
                     if (port.GetName() == r)
                     {
                         port.Dispose();
+                        knownPortList.Remove(port);
                     }
                 }
             }

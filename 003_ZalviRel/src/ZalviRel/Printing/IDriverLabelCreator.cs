@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using driver_config_common.src.Driver;
 using driver_config_common.src.Driver.Config;
-using driver_config_common.src.Driver.ControlGear;
 using ZalviRel.UI;
 using NLog;
 

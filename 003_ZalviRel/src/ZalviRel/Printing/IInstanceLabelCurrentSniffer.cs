@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using driver_config_common.src.Driver.ChannelHasher;
 using driver_config_common.src.Driver.Config;
-using driver_config_common.src.DriverInterfaces.ControlGear;
 using ZalviRel.UI;
 using NLog;
 

@@ -2,7 +2,6 @@ using System.Windows;
 using ZalviRel.UI;
 using Microsoft.Win32;
 using driver_config_common.src.Driver;
-using driver_config_common.src.Driver.Overlay.FileHandling;
 
 namespace ZalviRel.UI
 {

@@ -1,6 +1,5 @@
 using ZalviRel.UI;
 using NLog;
-using ElvotraUtils;
 
 namespace ZalviRel.UI
 {

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using FourReferenceBytes = (byte dc_tops_byte, byte[] full_ref_bytes);
 
 namespace driver_config_common.src.Driver.IO.InfineonNLM

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using driver_config_common.src.DriverInterfaces.NFC;
 using NLog;
 
@@ -79,9 +82,9 @@ namespace driver_config_common.src.Driver.IO.InfineonNLM
             {
                 _ = b.ReadMemory16(map["NLM_PWMPeriod"]);
                 // IMax and IMin are stored as one byte in units of 10.
-                UInt32 currentMax = 10 * b.ReadMemory(map["NLM_IMax"]);
+                UInt32 currentMax = 10u * b.ReadMemory(map["NLM_IMax"]);
                 UInt32 currentMaxDutyCycle = b.ReadMemory16(map["NLM_IMaxDutyCycle"]);
-                UInt32 currentMin = 10 * b.ReadMemory(map["NLM_IMin"]);
+                UInt32 currentMin = 10u * b.ReadMemory(map["NLM_IMin"]);
                 UInt32 currentMinDutyCycle = b.ReadMemory16(map["NLM_IMinDutyCycle"]);
                 UInt32 currentDesired = Convert.ToUInt32(value);
                 // Linear interpolation between the (IMin, IMin duty cycle) and (IMax, IMax duty
@@ -142,9 +145,9 @@ namespace driver_config_common.src.Driver.IO.InfineonNLM
                 {
                     case "outputCurrent":
                         _ = b.ReadMemory16(map["NLM_PWMPeriod"]);
-                        UInt32 currentMax = 10 * b.ReadMemory(map["NLM_IMax"]);
+                        UInt32 currentMax = 10u * b.ReadMemory(map["NLM_IMax"]);
                         UInt32 currentMaxDutyCycle = b.ReadMemory16(map["NLM_IMaxDutyCycle"]);
-                        UInt32 currentMin = 10 * b.ReadMemory(map["NLM_IMin"]);
+                        UInt32 currentMin = 10u * b.ReadMemory(map["NLM_IMin"]);
                         UInt32 currentMinDutyCycle = b.ReadMemory16(map["NLM_IMinDutyCycle"]);
                         UInt32 currentDutyCycle = b.ReadMemory16(map["NLM_CurrentDutyCycle"]);
                         // Inverse of the interpolation in WriteParameter, rounded to nearest by

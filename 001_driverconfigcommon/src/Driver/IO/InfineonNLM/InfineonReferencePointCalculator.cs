@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 namespace driver_config_common.src.Driver.IO.InfineonNLM
 {
     /// <summary>
