@@ -41,5 +41,53 @@ namespace Tests
                 Assert.Equal(new[] { 3000 >> 8, 3000 & 0xFF }, TagData(tag).Skip(2).Take(2));
             }
         }
+
+        [Fact]
+        public void SecondUploadOfTheSameConfigurationIsRecognisedAsAlreadyProgrammed()
+        {
+            using (var env = new TestEnvironment())
+            {
+                string tag = env.AddTag(TestEnvironment.StTag);
+                string configuration = TestEnvironment.Sample(TestEnvironment.StConfiguration);
+                Assert.Equal(ProgramReturnCodes.SUCCESS, env.RunCommandLine(configuration));
+                var written = File.GetLastWriteTimeUtc(tag);
+                System.Threading.Thread.Sleep(20);
+
+                Assert.Equal(ProgramReturnCodes.SUCCESS, env.RunCommandLine(configuration));
+                Assert.Equal(written, File.GetLastWriteTimeUtc(tag));
+            }
+        }
+
+        [Fact]
+        public void FailuresEndWithTheirReturnCodes()
+        {
+            using (var env = new TestEnvironment())
+            {
+                string configuration = TestEnvironment.Sample(TestEnvironment.StConfiguration);
+                Assert.Equal(ProgramReturnCodes.ERROR_FILE_NOT_FOUND, env.RunCommandLine(Path.Combine(env.Root, "missing.json")));
+                Assert.Equal(ProgramReturnCodes.ERROR_ILLEGAL_CONFIGURATION_FILE, env.RunCommandLine(env.WriteFile("broken.json", "{ not json")));
+                Assert.Equal(ProgramReturnCodes.ERROR_DEVICE_NOT_COMPATIBLE,
+                    env.RunCommandLine(env.WriteFile("unknown.json", File.ReadAllText(configuration).Replace("4012345000016", "4012345999999"))));
+
+                Assert.Equal(ProgramReturnCodes.ERROR_DALI_BUS_EMPTY, env.RunCommandLine(configuration));
+
+                env.AddTag(TestEnvironment.StTag);
+                env.AddTag(TestEnvironment.StTag, "second.json");
+                Assert.Equal(ProgramReturnCodes.ERROR_MULTIPLE_RESPONSE, env.RunCommandLine(configuration));
+            }
+        }
+
+        [Fact]
+        public void DriverOfAnotherProductIsNotCompatible()
+        {
+            using (var env = new TestEnvironment())
+            {
+                string tag = env.AddTag(TestEnvironment.NlmTag);
+                var before = File.ReadAllText(tag);
+
+                Assert.Equal(ProgramReturnCodes.ERROR_DEVICE_NOT_COMPATIBLE, env.RunCommandLine(TestEnvironment.Sample(TestEnvironment.StConfiguration)));
+                Assert.Equal(before, File.ReadAllText(tag));
+            }
+        }
     }
 }
