@@ -1,4 +1,3 @@
-using Newtonsoft.Json.Linq;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -8,11 +7,6 @@ namespace Tests
 {
     public class CommandLineTests
     {
-        private static int[] TagData(string tagFile)
-        {
-            return JObject.Parse(File.ReadAllText(tagFile))["data"].Select(t => (int)t).ToArray();
-        }
-
         [Fact]
         public void SingleUploadWritesTheConfigurationIntoAnStTag()
         {
@@ -23,7 +17,7 @@ namespace Tests
                 Assert.Equal(ProgramReturnCodes.SUCCESS, env.RunCommandLine(TestEnvironment.Sample(TestEnvironment.StConfiguration)));
 
                 // 700 mA, little-endian at the output current address of the shipped map.
-                var data = TagData(tag);
+                var data = TestEnvironment.TagData(tag);
                 Assert.Equal(new[] { 700 & 0xFF, 700 >> 8 }, data.Skip(200).Take(2));
             }
         }
@@ -38,7 +32,7 @@ namespace Tests
                 Assert.Equal(ProgramReturnCodes.SUCCESS, env.RunCommandLine(TestEnvironment.Sample(TestEnvironment.NlmConfiguration)));
 
                 // 300 mA between 100 mA at duty cycle 1000 and 500 mA at 5000 is duty cycle 3000.
-                Assert.Equal(new[] { 3000 >> 8, 3000 & 0xFF }, TagData(tag).Skip(2).Take(2));
+                Assert.Equal(new[] { 3000 >> 8, 3000 & 0xFF }, TestEnvironment.TagData(tag).Skip(2).Take(2));
             }
         }
 

@@ -5,7 +5,6 @@ using driver_config_common.src.Driver.IO.InfineonNLM;
 using driver_config_common.src.Driver.ParameterMaps;
 using driver_config_common.src.DriverInterfaces;
 using driver_config_common.src.DriverInterfaces.NFC;
-using Newtonsoft.Json.Linq;
 using NPP;
 using System.Collections.Generic;
 using System.IO;
@@ -65,7 +64,7 @@ namespace Tests
                 var modeConfigs = new MainConfigLoader(store, env.Parser, featureGroups).LoadConfigFromFile(configuration, description.ModeDescriptions, false);
                 var map = env.ParameterMapLoader.GetParameterMap(new MemMapVersions(false, true, 1, 0, null, null));
 
-                var tagData = JObject.Parse(File.ReadAllText(TestEnvironment.Sample("DCT-tags/" + TestEnvironment.StTag)))["data"].Select(t => (byte)t).ToList();
+                var tagData = TestEnvironment.TagData(TestEnvironment.Sample("DCT-tags/" + TestEnvironment.StTag)).Select(b => (byte)b).ToList();
                 var buffer = new NFCBuffer(tagData);
                 var uploader = CommandLine.CreateUploader(description, env.Files, store, env.Parser, new DriverModeFinder());
                 var (success, modes) = uploader.UploadTo(description, modeConfigs, new HardwareInterfaces(null, buffer), ParameterAccessibility.AllParametersAccessible, map);

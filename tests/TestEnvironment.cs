@@ -9,8 +9,11 @@ using driver_config_common.src.Ports.USB;
 using NPP;
 using System;
 using System.IO;
+using System.Linq;
 using Xunit;
 using ZalviRel;
+using ZalviRel.Printing;
+using driver_config_common.src.Updating;
 
 // The tests share the process environment, which points the user's folders at a test's own.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -63,6 +66,11 @@ namespace Tests
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, relativePath);
         }
 
+        public static int[] TagData(string tagFile)
+        {
+            return Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(tagFile))["data"].Select(t => (int)t).ToArray();
+        }
+
         /// <summary>
         /// Puts a copy of a sample tag on the adapter and returns the copy's path.
         /// </summary>
@@ -84,6 +92,38 @@ namespace Tests
         {
             var settings = new CommandLineSettings { ConfigFilePath = configFile };
             return new CommandLine(settings, PortWatcher, Factory, Files, Parser, UploaderFactory, new ColoredConsole(), new DriverModeFinder()).Run();
+        }
+
+        public TestDispatcher Dispatcher { get; } = new TestDispatcher();
+        public PickedFiles FileSelector { get; } = new PickedFiles();
+        public RecordedMessages Messages { get; } = new RecordedMessages();
+        public ChosenBatchSize BatchSize { get; } = new ChosenBatchSize();
+
+        /// <summary>
+        /// The main window's view model, given what App gives it but for the dialogs, which the
+        /// test answers.
+        /// </summary>
+        internal MainWindowViewModel CreateViewModel(IWindowFactory windowFactory = null, IPrinterQuerist printerQuerist = null)
+        {
+            var appNames = new Elvotra.TPPNames();
+            var updater = new Updater(FileNames, Dispatcher, appNames, new UpdateInquirer(FileNames, appNames));
+            var labelCreator = new DriverLabelCreator(new ModeConfigCurrentLabelSniffer(new InstanceLabelCurrentSniffer()));
+            return new MainWindowViewModel(Dispatcher, FileSelector, Files, PortWatcher, Parser, updater, windowFactory,
+                Factory, printerQuerist, appNames, new ApplicationSettingsSerializer(FileNames.appAppdataFolder), UploaderFactory,
+                labelCreator, BatchSize, Messages, new RawStreamPrinterFactory(), () => { }, "1.0");
+        }
+
+        /// <summary>
+        /// Waits up to ten seconds, polls being a second apart, for the view model to reach a state.
+        /// </summary>
+        public void WaitFor(Func<bool> condition)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(10);
+            while (!Dispatcher.Read(condition))
+            {
+                Assert.True(DateTime.UtcNow < deadline, "timed out");
+                System.Threading.Thread.Sleep(50);
+            }
         }
 
         public void Dispose()

@@ -65,8 +65,7 @@ namespace Elvotra
 				{
 					// Any error here turns logging off and clears the file name, leaving the view
 					// model in a consistent state.
-					System.Windows.MessageBox.Show("Cannot create TPP Log file! \nPlease check Windows admin rights to write a file!"
-						, appNames_.AppName, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Stop);
+					ShowCannotCreateLogFile();
 					model.NFCLogFileName = null;
 					model.NFCLogFileNameUI = null;
 					model.NFCWriteLogFile = false;
@@ -74,6 +73,15 @@ namespace Elvotra
 					model.NFCLogFileButtonState = false;
 				}
 			}
+		}
+
+		/// <summary>
+		/// Kept apart from the constructor, so that the constructor runs where WPF is not there.
+		/// </summary>
+		private void ShowCannotCreateLogFile()
+		{
+			System.Windows.MessageBox.Show("Cannot create TPP Log file! \nPlease check Windows admin rights to write a file!"
+				, appNames_.AppName, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Stop);
 		}
 
 		/// <summary>
