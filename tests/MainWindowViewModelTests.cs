@@ -83,17 +83,13 @@ namespace Tests
             {
                 env.AddTag(TestEnvironment.StTag);
                 var vm = env.CreateViewModel();
-                env.FileSelector.OpenPath = TestEnvironment.Sample(TestEnvironment.StConfiguration);
                 env.FileSelector.SavePath = Path.Combine(env.Root, "upload.csv");
-                vm.LoadConfigurationCommand.Execute(null);
 
                 vm.NFCLogFileCommand.Execute(null);
                 Assert.True(vm.NFCWriteLogFile);
                 Assert.Equal("upload.csv", vm.NFCLogFileNameUI);
 
-                vm.AutomaticWriteModeCommand.Execute(null);
-                env.WaitFor(() => vm.NFCShortStatusBoxItems.Any());
-                vm.AutomaticWriteModeCommand.Execute(null);
+                env.ProgramInAutomaticWriteMode(vm, TestEnvironment.StConfiguration);
                 vm.NFCLogFileCommand.Execute(null);
                 Assert.False(vm.NFCWriteLogFile);
 

@@ -65,11 +65,7 @@ namespace Tests
                 Assert.Contains("Line one", File.ReadAllText(PrintedLabel("Label for serial no 0")));
 
                 vm.PrintingEnabled = true;
-                env.FileSelector.OpenPath = TestEnvironment.Sample(TestEnvironment.StConfiguration);
-                vm.LoadConfigurationCommand.Execute(null);
-                vm.AutomaticWriteModeCommand.Execute(null);
-                env.WaitFor(() => vm.NFCShortStatusBoxItems.Any());
-                vm.AutomaticWriteModeCommand.Execute(null);
+                env.ProgramInAutomaticWriteMode(vm, TestEnvironment.StConfiguration);
 
                 string zpl = File.ReadAllText(PrintedLabel("Label for serial no 10000001"));
                 Assert.StartsWith("^XA", zpl);
@@ -99,11 +95,7 @@ namespace Tests
                 vm.PrintingSettingsCommand.Execute(null);
                 Directory.Delete(RawPrint.Printer.OutputFolder(printer), true);
 
-                env.FileSelector.OpenPath = TestEnvironment.Sample(TestEnvironment.StConfiguration);
-                vm.LoadConfigurationCommand.Execute(null);
-                vm.AutomaticWriteModeCommand.Execute(null);
-                env.WaitFor(() => vm.NFCShortStatusBoxItems.Any());
-                vm.AutomaticWriteModeCommand.Execute(null);
+                env.ProgramInAutomaticWriteMode(vm, TestEnvironment.StConfiguration);
 
                 Assert.False(vm.PrintingEnabled);
                 Assert.False(Directory.Exists(RawPrint.Printer.OutputFolder(printer)));

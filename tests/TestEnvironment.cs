@@ -114,6 +114,19 @@ namespace Tests
         }
 
         /// <summary>
+        /// Loads a sample configuration and lets automatic write mode program the driver on the
+        /// adapter.
+        /// </summary>
+        internal void ProgramInAutomaticWriteMode(MainWindowViewModel vm, string configuration)
+        {
+            FileSelector.OpenPath = Sample(configuration);
+            vm.LoadConfigurationCommand.Execute(null);
+            vm.AutomaticWriteModeCommand.Execute(null);
+            WaitFor(() => vm.NFCShortStatusBoxItems.Any());
+            vm.AutomaticWriteModeCommand.Execute(null);
+        }
+
+        /// <summary>
         /// Waits up to ten seconds, polls being a second apart, for the view model to reach a state.
         /// </summary>
         public void WaitFor(Func<bool> condition)

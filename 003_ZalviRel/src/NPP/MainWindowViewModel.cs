@@ -71,6 +71,7 @@ namespace NPP
         private LogWriter logWriter;
         private AutoUploader autoUploader;
         private Timer pollTimer;
+        private readonly object pollTimerLock = new object();
         private List<long> latestBatch;
         private AutoUploader.AutoUploadResult previousResult = AutoUploader.AutoUploadResult.NoTags;
         private BatchSizeSettings batchSettings;
@@ -323,7 +324,11 @@ namespace NPP
 
             latestBatch = new List<long>();
             previousResult = AutoUploader.AutoUploadResult.NoTags;
-            pollTimer = new Timer(_ => PollAndReschedule(), null, 0, Timeout.Infinite);
+            lock (pollTimerLock)
+            {
+                pollTimer = new Timer(_ => PollAndReschedule(), null, Timeout.Infinite, Timeout.Infinite);
+                pollTimer.Change(0, Timeout.Infinite);
+            }
             return true;
         }
 
@@ -333,8 +338,11 @@ namespace NPP
             {
                 return;
             }
-            pollTimer?.Dispose();
-            pollTimer = null;
+            lock (pollTimerLock)
+            {
+                pollTimer.Dispose();
+                pollTimer = null;
+            }
             Status(AutomaticBatchWriteMode ? LanguageDefinition.NfcAutomaticBatchUploadModeOff : LanguageDefinition.NfcAutomaticUploadModeOff);
             AutomaticWriteMode = false;
             AutomaticBatchWriteMode = false;
@@ -350,8 +358,12 @@ namespace NPP
             {
                 logger.Error(e);
             }
-            // Polls never overlap: the next one is set only after this one has finished.
-            pollTimer?.Change(1000, Timeout.Infinite);
+            // Polls never overlap: the next one is set only after this one has finished, unless
+            // automatic mode was stopped meanwhile.
+            lock (pollTimerLock)
+            {
+                pollTimer?.Change(1000, Timeout.Infinite);
+            }
         }
 
         /// <summary>
