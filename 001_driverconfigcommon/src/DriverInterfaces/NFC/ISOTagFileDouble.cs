@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
+using driver_config_common.src.DriverInterfaces.DALI;
 using driver_config_common.src.Driver.DeviceParameterMaps;
 
 namespace driver_config_common.src.DriverInterfaces.NFC
