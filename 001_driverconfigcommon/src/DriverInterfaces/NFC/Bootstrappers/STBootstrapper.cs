@@ -74,7 +74,7 @@ namespace driver_config_common.src.DriverInterfaces.NFC.Bootstrappers
                 return -1;
             }
             string text = Encoding.ASCII.GetString(bytes.TakeWhile(b => b != 0).ToArray());
-            if (text.Length == 0 || text.Length > 18 || !text.All(char.IsDigit))
+            if (text.Length == 0 || !text.All(char.IsDigit))
             {
                 return -1;
             }
