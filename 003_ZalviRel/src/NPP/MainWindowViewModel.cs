@@ -219,7 +219,7 @@ namespace NPP
         /// Loads the saved configuration the way the command line does; a file that can't be used
         /// is reported in a message box and the previous configuration stays.
         /// </summary>
-        internal void LoadConfiguration(string fileName)
+        private void LoadConfiguration(string fileName)
         {
             if (fileName == null)
             {
@@ -369,7 +369,7 @@ namespace NPP
         /// <summary>
         /// One poll of the adapter, reported the way the scanning command line reports it.
         /// </summary>
-        internal void AutomaticUploadPoll()
+        private void AutomaticUploadPoll()
         {
             var response = autoUploader.AutoUploadForPollingTimerCallbacks(latestBatch);
             dispatcher.Dispatch(() => ShowUploadResponse(response));
