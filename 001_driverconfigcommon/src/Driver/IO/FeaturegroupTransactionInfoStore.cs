@@ -33,8 +33,8 @@ namespace driver_config_common.src.Driver.IO
         }
 
         /// <summary>
-        /// Unknown names are ignored, so an empty list is returned when none match. Any other
-        /// selection value returns every matching group regardless of type.
+        /// Unknown names are ignored, so an empty list is returned when none match. Only
+        /// ScriptGroupSelection.All returns every matching group regardless of type.
         /// </summary>
         public List<(ScriptGroup tx_info, ParameterLinks links)> GetTxInfoMatchingMultipleGroupIdentifiers(IEnumerable<string> groupNames, ScriptGroupSelection selection)
         {

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.Immutable;
 using driver_config_common.src.Driver.Config;
 using driver_config_common.src.Driver.DeviceParameterMaps;
-using driver_config_common.src.Driver.Features;
 using driver_config_common.src.Driver.Parameters;
 using driver_config_common.src.DriverInterfaces;
 using driver_config_common.src.DriverInterfaces.DALI;

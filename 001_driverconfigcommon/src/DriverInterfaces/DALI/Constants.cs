@@ -64,7 +64,6 @@ namespace driver_config_common.src.DriverInterfaces.DALI
         /// </summary>
         public static class Addressing_Commands
         {
-            public const byte TERMINATE = 0xA1;
             public const byte SET_CONTENT_DTR0 = 0xA3;
             public const byte INITIALISE = 0xA5;
             public const byte RANDOMISE = 0xA7;

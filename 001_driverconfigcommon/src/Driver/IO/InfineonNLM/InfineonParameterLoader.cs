@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Collections.Immutable;
 using driver_config_common.src.Driver.Features;
 using driver_config_common.src.DriverInterfaces.NFC;
