@@ -59,10 +59,6 @@ namespace driver_config_common
         bool has_loaded { get; }
     }
 
-}
-
-namespace driver_config_common
-{
     /// <summary>
     /// The device descriptions file: the products by GTIN, and the feature groups they are made of.
     /// </summary>
