@@ -421,8 +421,7 @@ namespace NPP
                     foreach (var result in response.uploadResults)
                     {
                         NFCShortStatusBoxItems.Add($"{result.Serial}: {result.ErrorText}");
-                        logWriter?.NFCLogWriter(Environment.NewLine + DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss"), result.Serial.ToString());
-                        logWriter?.NFCLogWriter(ProductName, result.ErrorText);
+                        LogDriver(result.Serial, result.ErrorText);
                     }
                     Status(LanguageDefinition.UploadFailed);
                     break;
@@ -442,14 +441,23 @@ namespace NPP
             string outcome = result.UploadStatus == AutoUploader.TagUploadStatus.Success ? LanguageDefinition.NfcOk : LanguageDefinition.NfcAlreadyProgrammed;
             SerialNumber = result.Serial.ToString();
             NFCShortStatusBoxItems.Add($"{result.Serial}: {outcome}");
-            logWriter?.NFCLogWriter(Environment.NewLine + DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss"), result.Serial.ToString());
-            logWriter?.NFCLogWriter(ProductName, ConfigurationName);
+            LogDriver(result.Serial, ConfigurationName);
             logWriter?.NFCLogWriter(outcome);
             if (result.UploadStatus != AutoUploader.TagUploadStatus.PreviouslyProgrammed)
             {
                 programmedSerials.Add(result.Serial);
                 PrintLabel(result.Serial);
             }
+        }
+
+        /// <summary>
+        /// Starts a driver's line in the log file, when one is open: time, serial, product and
+        /// what is said of the driver.
+        /// </summary>
+        private void LogDriver(long serial, string text)
+        {
+            logWriter?.NFCLogWriter(Environment.NewLine + DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss"), serial.ToString());
+            logWriter?.NFCLogWriter(ProductName, text);
         }
 
         private void PrintLabel(long serial)
