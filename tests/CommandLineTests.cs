@@ -33,6 +33,11 @@ namespace Tests
 
                 // 300 mA between 100 mA at duty cycle 1000 and 500 mA at 5000 is duty cycle 3000.
                 Assert.Equal(new[] { 3000 >> 8, 3000 & 0xFF }, TestEnvironment.TagData(tag).Skip(2).Take(2));
+
+                // Below IMin the same line goes on: 50 mA is duty cycle 500.
+                string below = env.WriteFile("nlm_50mA.json", File.ReadAllText(TestEnvironment.Sample(TestEnvironment.NlmConfiguration)).Replace("300", "50"));
+                Assert.Equal(ProgramReturnCodes.SUCCESS, env.RunCommandLine(below));
+                Assert.Equal(new[] { 500 >> 8, 500 & 0xFF }, TestEnvironment.TagData(tag).Skip(2).Take(2));
             }
         }
 

@@ -30,6 +30,12 @@ namespace Tests
                 Assert.True(v1.RequiredConversion);
                 Assert.Null(v1.SwVersion);
                 Assert.Equal(500L, v1.Parameters[DriverMode.Default][GroupInstance.Instance1].GetValue("outputCurrent"));
+
+                // The two-mode product keeps its Default-mode parameters under Instance0, as a V2 load does.
+                var v1TwoModes = new Configuration(env.WriteFile("v1cfd.json",
+                    "{\"gtin\": \"6418488577800\", \"swVersion\": \"---\", \"formatVersion\": 1, \"parameters\": {\"cloLifeTime\": 50, \"minLevel\": 1}}"));
+                Assert.Equal(50L, v1TwoModes.Parameters[DriverMode.Default][GroupInstance.Instance0].GetValue("cloLifeTime"));
+                Assert.Equal(1L, v1TwoModes.Parameters[DriverMode.TunableWhite][GroupInstance.Instance1].GetValue("minLevel"));
             }
         }
 
@@ -77,16 +83,34 @@ namespace Tests
                     written[(int)change.Key] = change.Value;
                 }
                 IUniversalParameterDownloader downloader = new UniversalParameterDownloader(store, new InfineonParameterLoader(), env.Parser, featureGroups, new AvailableModeCalculator());
+                // A read without statistics leaves the description's own groups as they were.
+                var groups = description.ModeDescriptions[DriverMode.Default][GroupInstance.Instance1].Groups;
+                groups.Add("Stats");
                 var readBack = downloader.ReadMainConfig(description, new HardwareInterfaces(null, new NFCBuffer(written)),
                     ParameterAccessibility.AllParametersAccessible, null, false, true, map, null);
 
                 Assert.Equal(700, readBack[DriverMode.Default][GroupInstance.Instance1].GetValue("outputCurrent"));
+                Assert.Contains("Stats", groups);
                 var verifier = new ConfigurationVerifier(description.ModeDescriptions);
                 Assert.True(verifier.DoVerifyOf(modeConfigs, modes, readBack, DriverMode.Default, null).Item1);
 
                 var blank = downloader.ReadMainConfig(description, new HardwareInterfaces(null, new NFCBuffer(tagData)),
                     ParameterAccessibility.AllParametersAccessible, null, false, true, map, null);
                 Assert.False(verifier.DoVerifyOf(modeConfigs, modes, blank, DriverMode.Default, null).Item1);
+            }
+        }
+
+        [Fact]
+        public void FreedomMapFileIsNamedByItsProductAndStructure()
+        {
+            using (var env = new TestEnvironment())
+            {
+                string folder = Path.Combine(env.Root, "ParameterMemoryMaps", "Freedom");
+                Directory.CreateDirectory(folder);
+                File.Copy(TestEnvironment.Sample("ParameterMemoryMaps/Parameters_1_0.json"), Path.Combine(folder, "Parameters_70000_2.json"));
+
+                var map = new ParameterMapLoader(env.Root).GetParameterMap(new MemMapVersions(false, true, 9, 9, (2UL << 32) | 70000, null));
+                Assert.NotEmpty(map.Parameters);
             }
         }
 

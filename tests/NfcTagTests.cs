@@ -1,5 +1,6 @@
 using driver_config_common.Ports;
 using driver_config_common.src.Driver;
+using driver_config_common.src.Driver.DeviceParameterMaps;
 using driver_config_common.src.DriverInterfaces.NFC;
 using System.Collections.Generic;
 using System.IO;
@@ -30,6 +31,7 @@ namespace Tests
                 Assert.Equal(4012345000023, tags[1].GetGtin(false));
                 Assert.Equal(20000001, tags[1].GetSerial(false));
                 Assert.True(tags[1].GetMapVersions(false).IsNLMMap);
+                Assert.Equal(ParameterMap.Map_Type.NLM, env.ParameterMapLoader.GetParameterMap(tags[1].GetMapVersions(false)).MapType);
             }
         }
 
@@ -61,6 +63,35 @@ namespace Tests
                 Assert.Equal(new byte[] { 1, 2, 3, 4 }, block);
                 Assert.Equal(52, Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(tag))["data"].Count());
             }
+        }
+
+        private class RefusesWrites : I_ISOTag, ITagPreparer
+        {
+            public string Uid => ElvotraInfineonTag.CompatibleUidStart + "0000";
+            public bool ResetToReady() => true;
+            public byte GetLastISOErrorCode() => 0;
+            public uint Read(byte blockAddress, out byte[] data) { data = new byte[4]; return (uint)FeigResult.SUCCESS; }
+            public uint Write(byte blockAddress, byte[] data) => (uint)FeigResult.FAIL;
+            public bool PrepareRead() => true;
+            public bool PrepareWrite() => true;
+        }
+
+        [Fact]
+        public void ARefusedBlockFailsTheNlmTagWrite()
+        {
+            var tag = new RefusesWrites();
+            Assert.False(new ElvotraInfineonTag(tag, tag).WriteFullBuffer(new Dictionary<uint, byte[]> { [0] = new byte[4] }));
+        }
+
+        [Fact]
+        public void ABufferReadsItsPendingWrites()
+        {
+            var buffer = new NFCBuffer(new List<byte> { 0, 0, 0 });
+            buffer.WriteMemory16(1, 0x1234, true);
+            buffer.WriteMemory(2, (byte)(buffer.ReadMemory(2) | 0x80));
+
+            Assert.Equal(0x12B4, buffer.ReadMemory16(1, true));
+            Assert.Equal(new byte[] { 0, 0, 0 }, buffer.GetFullOriginalBuffer());
         }
 
         [Fact]

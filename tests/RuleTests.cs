@@ -53,6 +53,14 @@ namespace Tests
         }
 
         [Fact]
+        public void IdentifiersBeyondThirtyTwoBitsAreSetFromText()
+        {
+            var config = new InstanceConfig();
+            config.SetValue("oemGtin", "4012345000016");
+            Assert.Equal(4012345000016L, config.GetValue("oemGtin", true));
+        }
+
+        [Fact]
         public void ProductDescriptionIsTheHighestVersionNotAboveTheDrivers()
         {
             var versions = new List<ProductDescription>

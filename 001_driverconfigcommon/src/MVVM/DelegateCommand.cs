@@ -56,13 +56,15 @@ namespace driver_config_common.src.MVVM
         }
 
         /// <summary>
-        /// BackgroundWorker raises this even when the action throws; the exception stays in e.Error
-        /// and is not rethrown, so busy is still cleared.
+        /// BackgroundWorker raises this even when the action throws; busy is cleared first, then
+        /// the exception in e.Error is rethrown on the thread that started the command.
         /// </summary>
         public void RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
             if (_signal_busy != null)
                 _signal_busy(false);
+            if (e.Error != null)
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.Error).Throw();
         }
 
         [System.Diagnostics.DebuggerStepThrough]

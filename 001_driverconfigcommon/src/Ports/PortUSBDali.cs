@@ -23,6 +23,8 @@ namespace driver_config_common.Ports
         private string m_devicePath;
         private SafeFileHandle m_deviceHandle;
         private FileStream m_deviceStream;
+        // A read that timed out is still waiting for a report; the next Recv takes it over.
+        private Task m_pendingRead;
         bool disposed;
 
         // This detaches us from the compcfg-side code
@@ -172,9 +174,11 @@ namespace driver_config_common.Ports
             {
                 // The blocking read runs on a worker task so a 2000 ms limit can be applied.
                 // Task.Wait rethrows read failures as AggregateException.
-                var task = Task.Run(() => retcode = m_deviceStream.Read(m_inputReportBuffer, 0, 37));
+                var task = m_pendingRead ?? Task.Run(() => retcode = m_deviceStream.Read(m_inputReportBuffer, 0, 37));
+                m_pendingRead = null;
                 var timeout = TimeSpan.FromMilliseconds(2000);
                 success = task.Wait(timeout);
+                m_pendingRead = success ? null : task;
             }
             catch (AggregateException e) {
                 logger.Error(e.InnerExceptions);

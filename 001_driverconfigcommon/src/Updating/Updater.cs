@@ -82,6 +82,11 @@ namespace driver_config_common.src.Updating
                     webClient.DownloadFile(downloadUrl, tempFilename);
                     Console.WriteLine("Downloaded file from \"{0}\"", downloadUrl);
                     Console.WriteLine("Downloaded to:\n\t" + tempFilename);
+                    if (!InstallerSignature.IsTrusted(tempFilename))
+                    {
+                        File.Delete(tempFilename);
+                        throw new InvalidDataException("The installer downloaded from \"" + downloadUrl + "\" has no valid signature");
+                    }
                     PerformSilentUpgrade(tempFilename);
 
                     return true;

@@ -166,10 +166,10 @@ namespace driver_config_common.src.Driver.Config {
             InstanceConfig config1 = new InstanceConfig( params_instance1 );
             InstanceConfig config2 = new InstanceConfig( params_instance2 );            
 
-            // Every mode keeps its parameters under Instance1. For the Default mode, the V2 load
-            // path would move them to Instance0, but V1 conversion leaves them at Instance1.
+            // The Default mode keeps its parameters under Instance0, where the V2 load path moves
+            // them too; the other modes keep theirs under Instance1.
             Dictionary<GroupInstance, IInstanceConfig> params_instance_Special = new Dictionary<GroupInstance, IInstanceConfig>();
-            params_instance_Special.Add(GroupInstance.Instance1, config0);
+            params_instance_Special.Add(GroupInstance.Instance0, config0);
             
             Dictionary<GroupInstance, IInstanceConfig> params_instance_TW = new Dictionary<GroupInstance, IInstanceConfig>();
             params_instance_TW.Add(GroupInstance.Instance1, config1);

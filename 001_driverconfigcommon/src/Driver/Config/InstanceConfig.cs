@@ -339,11 +339,11 @@ namespace driver_config_common.src.Driver.Config
                 return key;
             }
             // JSON values are unwrapped and resolved by their inner value, so a JSON string
-            // follows the string rules.
+            // follows the string rules and a JSON null gives null.
             if (key is JValue)
             {
                 JValue siv = key as JValue;
-                return GetValueNoThrow(siv.Value, isDynamicVariable);
+                return siv.Value == null ? null : GetValueNoThrow(siv.Value, isDynamicVariable);
             }
 
             logger.Debug($"GetValue returning null for Id {key}");
@@ -381,11 +381,13 @@ namespace driver_config_common.src.Driver.Config
         public long GetLongValue(object key, bool isDynamicVariable = false)
         {
             long val;
-            // Only strings go through GetValue; other objects are converted directly with the
-            // invariant culture.
+            // Only strings go through GetValue, after a number beyond 32 bits is parsed here;
+            // other objects are converted directly with the invariant culture.
             if (key.GetType() == typeof(string))
             {
-                val = Convert.ToInt64(GetValue(key, isDynamicVariable), CultureInfo.InvariantCulture);
+                val = !isDynamicVariable && Int64.TryParse((string)key, NumberStyles.Integer, CultureInfo.InvariantCulture, out long parsed)
+                    ? parsed
+                    : Convert.ToInt64(GetValue(key, isDynamicVariable), CultureInfo.InvariantCulture);
             }
             else
             {

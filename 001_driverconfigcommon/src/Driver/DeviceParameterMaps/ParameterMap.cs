@@ -288,8 +288,8 @@ namespace driver_config_common.src.Driver.DeviceParameterMaps
             /// </summary>
             private Parameter GetFirstParameterDataIfWithoutPostFix(List<RawParameter> allPartsOfMultiByte)
             {
-                // Larger groups are not resolved here and lead to the caller's exception.
-                if (allPartsOfMultiByte.Count() > 2)
+                // Other group sizes are not resolved here and lead to the caller's exception.
+                if (allPartsOfMultiByte.Count() != 2)
                 {
                     return null;
                 }

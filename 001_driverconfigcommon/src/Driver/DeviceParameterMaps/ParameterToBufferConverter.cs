@@ -23,17 +23,17 @@ namespace driver_config_common.src.Driver.DeviceParameterMaps
             {
                 throw new InvalidProgramException("Conversions not possible on big-endian");
             }
-            ParameterMap.Parameter ParameterWithHighestAddress = parameters[0];
+            ParameterMap.Parameter ParameterWithHighestEnd = parameters[0];
             foreach (var param in parameters)
             {
-                if (param?.MemoryAddress > ParameterWithHighestAddress.MemoryAddress)
+                if (param?.MemoryAddress + BytesWritten(param) > ParameterWithHighestEnd.MemoryAddress + BytesWritten(ParameterWithHighestEnd))
                 {
-                    ParameterWithHighestAddress = param;
+                    ParameterWithHighestEnd = param;
                 }
             }
-            // The image ends at the last byte of the highest-addressed parameter, e.g. address 40
-            // with length 4 gives 44 bytes.
-            var highestAdress = ParameterWithHighestAddress.MemoryAddress + ParameterWithHighestAddress.Length;
+            // The image ends at the last byte written by any parameter, e.g. address 40 with
+            // length 4 gives 44 bytes.
+            var highestAdress = ParameterWithHighestEnd.MemoryAddress + BytesWritten(ParameterWithHighestEnd);
             var bytes = new byte[(long)highestAdress];
             foreach (var parameter in parameters)
             {
@@ -57,6 +57,12 @@ namespace driver_config_common.src.Driver.DeviceParameterMaps
                 byteValue.CopyTo(bytes, (long)parameter.MemoryAddress);
             }
             return new NFCBuffer(bytes.ToList());
+        }
+
+        // A default array is copied whole, even where it is longer than the parameter.
+        private static long BytesWritten(ParameterMap.Parameter parameter)
+        {
+            return Math.Max(parameter.Length, parameter.DefaultByteArray?.Length ?? 0);
         }
     }
 }

@@ -56,11 +56,11 @@ namespace driver_config_common.src.Driver.IO
             }
             else if (p.Length == 2)
             {
-                // A 16-bit value passes true for BigEndian to a parameter named use_little. Here a
+                // A 16-bit value is read most significant byte first only for BigEndian. Here a
                 // null serialization type gives false, while for lengths 3 to 8 null counts as big
                 // endian.
-                var use_little = p.SerializationType == ParameterMap.ParameterSerializationType.BigEndian;
-                result = daliEndpoint.ReadMemory16((byte)p.DaliBank.Value, (byte)p.DaliAddress.Value, use_little);
+                var msb_first = p.SerializationType == ParameterMap.ParameterSerializationType.BigEndian;
+                result = daliEndpoint.ReadMemory16((byte)p.DaliBank.Value, (byte)p.DaliAddress.Value, msb_first);
             }
             else if (p.Length <= 8)
             {
@@ -116,8 +116,8 @@ namespace driver_config_common.src.Driver.IO
             else if (p.Length == 2)
             {
                 // The same flag mapping as for reads, so writes match reads byte order.
-                var use_little = p.SerializationType == ParameterMap.ParameterSerializationType.BigEndian;
-                daliEndpoint.WriteMemory16((byte)p.DaliBank.Value, (byte)p.DaliAddress.Value, Convert.ToUInt16(valueToWrite), use_little);
+                var msb_first = p.SerializationType == ParameterMap.ParameterSerializationType.BigEndian;
+                daliEndpoint.WriteMemory16((byte)p.DaliBank.Value, (byte)p.DaliAddress.Value, Convert.ToUInt16(valueToWrite), msb_first);
             }
             else if (p.Length <= 8)
             {

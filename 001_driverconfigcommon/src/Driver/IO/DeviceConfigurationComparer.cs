@@ -66,8 +66,8 @@ namespace driver_config_common.src.Driver.IO
                     return long_obj_1 == long_obj_2;
                 }
 
-                // Pairs with ulong go through UInt64 instead; a negative int or long makes
-                // Convert.ToUInt64 throw OverflowException rather than return false.
+                // Pairs with ulong go through decimal instead, which holds both ranges, so a
+                // negative int or long is simply different.
                 if ((obj1 is ulong && obj2 is int)
                     || (obj1 is int && obj2 is ulong)
                     || (obj1 is ulong && obj2 is uint)
@@ -81,9 +81,9 @@ namespace driver_config_common.src.Driver.IO
                 )
                 {
 
-                    ulong ulong_obj_1 = Convert.ToUInt64(obj1);
-                    ulong ulong_obj_2 = Convert.ToUInt64(obj2);
-                    return ulong_obj_1 == ulong_obj_2;
+                    decimal decimal_obj_1 = Convert.ToDecimal(obj1);
+                    decimal decimal_obj_2 = Convert.ToDecimal(obj2);
+                    return decimal_obj_1 == decimal_obj_2;
 
                 }
 

@@ -352,77 +352,81 @@ namespace driver_config_common.src.Driver.IO
         /// <summary>
         /// Derives the set mode from the config, with priority NTC, then simpleControl, then
         /// isetBySw, then default. It also forces the dependent variables to consistent values.
-        /// Bank 5 is unlocked before the writes and relocked afterwards. An exception part way
-        /// through leaves the bank unlocked.
+        /// Bank 5 is unlocked before the writes and relocked afterwards, also when a write or the
+        /// config fails part way through.
         /// </summary>
         private void _WriteMultiFunction(IInstanceConfig instanceConfig, bool support_dirctrl)
         {
             settings.WriteLockDaliBank5(false);
-
-            byte defaultSetMode = 0;
             try
             {
-                // This is read only to fail early, and to serve as the mode when no flag is set.
-                defaultSetMode = ((IDynamicVariables)instanceConfig).GetByteValue("_defaultConnectorMode", true);
-            }
-            catch (Exception)
-            {
-                throw new Exception("multifunction device has no _defaultConnectorMode!");
-            }
-
-            if (((IDynamicVariables)instanceConfig).GetBoolValue("ntcEnabled"))
-            {
-                defaultSetMode = 0x02;
-                if(support_dirctrl)
+                byte defaultSetMode = 0;
+                try
                 {
-                    instanceConfig.SetValueWithVariableMod(variableModifierParser, "simpleControl", false, true);
+                    // This is read only to fail early, and to serve as the mode when no flag is set.
+                    defaultSetMode = ((IDynamicVariables)instanceConfig).GetByteValue("_defaultConnectorMode", true);
                 }
-                instanceConfig.SetValueWithVariableMod(variableModifierParser, "isetBySw", true, true);
-            }
-            else if (support_dirctrl && instanceConfig.GetBoolValue("simpleControl"))
-            {
-                defaultSetMode = 0x04;
-                instanceConfig.SetValueWithVariableMod(variableModifierParser, "ntcEnabled", false, true);
-                instanceConfig.SetValueWithVariableMod(variableModifierParser, "isetBySw", true, true);
-            }
-            else if (instanceConfig.GetBoolValue("isetBySw"))
-            {
-                defaultSetMode = 0x01;
-                if(support_dirctrl)
+                catch (Exception)
                 {
-                    instanceConfig.SetValueWithVariableMod(variableModifierParser, "simpleControl", false, true);
+                    throw new Exception("multifunction device has no _defaultConnectorMode!");
                 }
-                instanceConfig.SetValueWithVariableMod(variableModifierParser, "ntcEnabled", false, true);
-            }
-            else
-            {
-                if(support_dirctrl)
+
+                if (((IDynamicVariables)instanceConfig).GetBoolValue("ntcEnabled"))
                 {
-                    instanceConfig.SetValueWithVariableMod(variableModifierParser, "simpleControl", false, false);
+                    defaultSetMode = 0x02;
+                    if(support_dirctrl)
+                    {
+                        instanceConfig.SetValueWithVariableMod(variableModifierParser, "simpleControl", false, true);
+                    }
+                    instanceConfig.SetValueWithVariableMod(variableModifierParser, "isetBySw", true, true);
                 }
-                instanceConfig.SetValueWithVariableMod(variableModifierParser, "ntcEnabled", false, false);
-            }
-            settings.WriteISetMode(defaultSetMode);
-
-
-            // Read-modify-write, so that function byte bits other than 0x20 are kept.
-            if (groups.SwitchControl)
-            {
-                byte func = settings.ReadFuncByte();
-                if (instanceConfig.GetBoolValue("switchControlEnabled"))
+                else if (support_dirctrl && instanceConfig.GetBoolValue("simpleControl"))
                 {
-                    func |= 0x20;
+                    defaultSetMode = 0x04;
+                    instanceConfig.SetValueWithVariableMod(variableModifierParser, "ntcEnabled", false, true);
+                    instanceConfig.SetValueWithVariableMod(variableModifierParser, "isetBySw", true, true);
+                }
+                else if (instanceConfig.GetBoolValue("isetBySw"))
+                {
+                    defaultSetMode = 0x01;
+                    if(support_dirctrl)
+                    {
+                        instanceConfig.SetValueWithVariableMod(variableModifierParser, "simpleControl", false, true);
+                    }
+                    instanceConfig.SetValueWithVariableMod(variableModifierParser, "ntcEnabled", false, true);
                 }
                 else
                 {
-                    // 0xDF clears only bit 0x20.
-                    func &= 0xDF;
+                    if(support_dirctrl)
+                    {
+                        instanceConfig.SetValueWithVariableMod(variableModifierParser, "simpleControl", false, false);
+                    }
+                    instanceConfig.SetValueWithVariableMod(variableModifierParser, "ntcEnabled", false, false);
                 }
+                settings.WriteISetMode(defaultSetMode);
 
-                settings.WriteFuncByte(func);
+
+                // Read-modify-write, so that function byte bits other than 0x20 are kept.
+                if (groups.SwitchControl)
+                {
+                    byte func = settings.ReadFuncByte();
+                    if (instanceConfig.GetBoolValue("switchControlEnabled"))
+                    {
+                        func |= 0x20;
+                    }
+                    else
+                    {
+                        // 0xDF clears only bit 0x20.
+                        func &= 0xDF;
+                    }
+
+                    settings.WriteFuncByte(func);
+                }
             }
-
-            settings.WriteLockDaliBank5(true);
+            finally
+            {
+                settings.WriteLockDaliBank5(true);
+            }
         }
 
         /// <summary>

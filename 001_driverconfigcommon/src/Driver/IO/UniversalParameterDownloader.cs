@@ -92,12 +92,12 @@ namespace driver_config_common.src.Driver.IO
                     {
                         InstanceDescription id = productDescription.ModeDescriptions[mode][instance];
                         
-                        var all_groups = id.Groups;
+                        var all_groups = new List<string>(id.Groups);
 
                         if (! include_stats)
                         {
-                            // This removes from the description's own Groups list, so Stats also
-                            // disappears from that description for any later use.
+                            // This removes from a copy, so the description keeps its Stats group
+                            // for later reads and uploads.
                             all_groups.RemoveAll(a => a == "Stats");
                         }
 

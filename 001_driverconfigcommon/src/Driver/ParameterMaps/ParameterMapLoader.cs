@@ -18,15 +18,15 @@ namespace driver_config_common.src.Driver.ParameterMaps
 
         public ParameterMap GetParameterMap(MemMapVersions versions)
         {
-            // The elvotra flag is tested first, so a map that is not elvotra returns EVDARIA even
-            // when the NLM flag is set.
-            if (!versions.IsElvotraMap)
-            {
-                return new ParameterMap(ParameterMap.Map_Type.EVDARIA, new ParameterMap.Parameter[] { });
-            }
-            else if (versions.IsNLMMap)
+            // The NLM flag is tested first, since NLM tags clear the elvotra flag; only elvotra maps
+            // are read from a file.
+            if (versions.IsNLMMap)
             {
                 return new ParameterMap(ParameterMap.Map_Type.NLM, new ParameterMap.Parameter[] { });
+            }
+            else if (!versions.IsElvotraMap)
+            {
+                return new ParameterMap(ParameterMap.Map_Type.EVDARIA, new ParameterMap.Parameter[] { });
             }
             else
             {
@@ -37,9 +37,9 @@ namespace driver_config_common.src.Driver.ParameterMaps
                     // The upper 32 bits give the structure ID, cut down to 16 bits. freedom_map_id
                     // must be set here, or Value throws.
                     ushort structureID = (ushort)(versions.freedom_map_id.Value >> 32);
-                    // The cast keeps only the low 16 bits of the product ID. Example:
-                    // 0x0000000200001234 gives product 4660 and structure 2.
-                    uint productID = (UInt16)(versions.freedom_map_id.Value & uint.MaxValue); //mask off structure ID
+                    // The lower 32 bits give the product ID. Example: 0x0000000200001234 gives
+                    // product 4660 and structure 2.
+                    uint productID = (uint)(versions.freedom_map_id.Value & uint.MaxValue); //mask off structure ID
                     string file_name = String.Format($"Parameters_{productID}_{structureID}.json");
 
                     path = Path.Combine(this.installationConfigFilesPath, "ParameterMemoryMaps", "Freedom",  file_name);

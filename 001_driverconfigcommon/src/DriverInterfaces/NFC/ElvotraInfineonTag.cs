@@ -209,7 +209,7 @@ namespace driver_config_common.src.DriverInterfaces.NFC
         }
 
         /// <summary>
-        /// Failed writes are only logged, and the result is true whatever they returned.
+        /// Stops at the first failed write and returns false; earlier blocks stay written.
         /// </summary>
         public bool WriteFullBuffer(Dictionary<uint, byte[]> banks_to_write)
         {
@@ -223,7 +223,7 @@ namespace driver_config_common.src.DriverInterfaces.NFC
                 if (tag.Write((byte)bank.Key, bank.Value) != (uint)FeigResult.SUCCESS)
                 {
                     logger.Debug($"Write failed at index {bank.Key}");
-                    continue;
+                    return false;
                 }
                 logger.Debug($"Write success at index {bank.Key}");
             }

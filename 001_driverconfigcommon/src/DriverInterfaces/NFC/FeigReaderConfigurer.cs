@@ -64,8 +64,8 @@ namespace driver_config_common.src.DriverInterfaces.NFC
         /// </summary>
         private void SetReaderMode()
         {
-            // Mode 0 is the value the inline list calls GPIO.
-            byte mode = 0; // GPIO = 0; ISO/15693 = 1; ISO/14443 = 2; FuseNet = 3; Initiator = 4
+            // The tags are ISO/15693 transponders, so the reader is put in that mode.
+            byte mode = 1; // GPIO = 0; ISO/15693 = 1; ISO/14443 = 2; FuseNet = 3; Initiator = 4
             int mode_modified = rm.ICfg.SetConfigPara("OperatingMode.Mode", mode, true);
             if (mode_modified < 0)
             {

@@ -43,9 +43,9 @@ namespace driver_config_common.src.DriverInterfaces.NFC
         /// </summary>
         public byte ReadMemory(uint address)
         {
-            // Reads come from the original buffer, so values written with WriteMemory are not seen
-            // here.
-            return original_buf[System.Convert.ToInt32(address)];
+            // Reads come from the copy being modified, so values written with WriteMemory are seen
+            // before they are committed.
+            return buf_to_modify[System.Convert.ToInt32(address)];
         }
         /// <summary>
         ///     Read 1 memory word at 1 address

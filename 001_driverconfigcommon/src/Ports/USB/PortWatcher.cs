@@ -292,7 +292,7 @@ namespace driver_config_common.src.Ports.USB
 
             public int GetHashCode(PortUSBDali obj)
             {
-                return obj.GetDevicePath().GetHashCode() + (obj.IsOpen() ? 1 : 0);
+                return obj.GetDevicePath().GetHashCode();
             }
             #endregion
         }

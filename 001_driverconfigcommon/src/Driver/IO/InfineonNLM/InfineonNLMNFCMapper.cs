@@ -88,9 +88,9 @@ namespace driver_config_common.src.Driver.IO.InfineonNLM
                 UInt32 currentMinDutyCycle = b.ReadMemory16(map["NLM_IMinDutyCycle"]);
                 UInt32 currentDesired = Convert.ToUInt32(value);
                 // Linear interpolation between the (IMin, IMin duty cycle) and (IMax, IMax duty
-                // cycle) pairs, truncated by the cast. Example: IMin 100, IMax 500, duty cycles
-                // 1000 and 5000, desired 300 gives 3000.
-                UInt16 currentDutyCycle = (UInt16)(((float)(currentDesired - currentMin) / (currentMax - currentMin)) * (currentMaxDutyCycle - currentMinDutyCycle) + currentMinDutyCycle);
+                // cycle) pairs, extended below IMin and truncated by the cast. Example: IMin 100,
+                // IMax 500, duty cycles 1000 and 5000, desired 300 gives 3000 and 50 gives 500.
+                UInt16 currentDutyCycle = (UInt16)((((float)currentDesired - currentMin) / (currentMax - currentMin)) * (currentMaxDutyCycle - currentMinDutyCycle) + currentMinDutyCycle);
                 b.WriteMemory16(map["NLM_CurrentDutyCycle"], currentDutyCycle);
             }
             else
@@ -152,7 +152,7 @@ namespace driver_config_common.src.Driver.IO.InfineonNLM
                         UInt32 currentDutyCycle = b.ReadMemory16(map["NLM_CurrentDutyCycle"]);
                         // Inverse of the interpolation in WriteParameter, rounded to nearest by
                         // the +0.5. Example: duty cycle 3000 with the figures above gives 300.
-                        value = (Int32)(((float)(currentDutyCycle - currentMinDutyCycle) / (currentMaxDutyCycle - currentMinDutyCycle)) * (currentMax - currentMin) + currentMin + 0.5f);
+                        value = (Int32)((((float)currentDutyCycle - currentMinDutyCycle) / (currentMaxDutyCycle - currentMinDutyCycle)) * (currentMax - currentMin) + currentMin + 0.5f);
                         break;
                     case "CLO_NLM_DC1":
                         // Each CLO id reads all ten CLO bytes again.
