@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Diagnostics;
 using System.Reflection;
@@ -17,9 +18,9 @@ namespace common_wpf
         public AboutWindow Create()
         {
             var version = FileVersionInfo.GetVersionInfo(assembly.Location).FileVersion;
-            // Relative path resolves against the current working directory, not the assembly
-            // folder; ReadAllText throws if the file is missing.
-            return new AboutWindow(File.ReadAllText(@"license\attrib.txt"), appName, version);
+            // The path resolves against the program's folder, whatever the working directory;
+            // ReadAllText throws if the file is missing.
+            return new AboutWindow(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"license\attrib.txt")), appName, version);
         }
     }
 
