@@ -17,14 +17,16 @@ namespace ZalviRel.Printing
         public IEnumerable<QueriedPrinterInfo> Query()
         {
             var converter = new PrintQueueConverter();
-            var server = new LocalPrintServer();
-            // ToList fetches the queues now. Select is lazy, so the conversion runs when the
-            // result is enumerated.
-            var printQues = server
-                .GetPrintQueues(new[] { EnumeratedPrintQueueTypes.Local, EnumeratedPrintQueueTypes.Connections }).ToList()
-                .Select(e => converter.Convert(e));
+            using (var server = new LocalPrintServer())
+            {
+                // Both lists are made now, so the queues and the server can be released here.
+                var queues = server
+                    .GetPrintQueues(new[] { EnumeratedPrintQueueTypes.Local, EnumeratedPrintQueueTypes.Connections }).ToList();
+                var printQues = queues.Select(e => converter.Convert(e)).ToList();
+                queues.ForEach(queue => queue.Dispose());
 
-            return printQues;
+                return printQues;
+            }
         }
     }
 
