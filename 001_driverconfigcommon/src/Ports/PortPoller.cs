@@ -36,6 +36,9 @@ namespace driver_config_common.src.Ports
             {
                 if (!port.Open())
                 {
+                    // Nothing was started, so the finalizer must not close the caller's port.
+                    port.DaliTransactionHappened -= callback;
+                    GC.SuppressFinalize(this);
                     throw new TimeoutException("Couldn't open port");
                 }
             }
@@ -68,11 +71,12 @@ namespace driver_config_common.src.Ports
             if (!this.finished)
             {
                 this.port.DaliTransactionHappened -= cb;
-                // _cts is null once the loop has ended and disposed it.
-                if (_cts != null)
+                // _cts is null once the loop has ended and disposed it, which may happen meanwhile.
+                try
                 {
-                    _cts.Cancel();
+                    _cts?.Cancel();
                 }
+                catch (ObjectDisposedException) { }
                 this.port.Close();
                 this.finished = true;
             }

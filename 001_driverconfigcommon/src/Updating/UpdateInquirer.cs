@@ -183,8 +183,10 @@ namespace driver_config_common.src.Updating
                     }
                 }
 
-                var webclient = new WebClient();
-                return webclient.DownloadString(url);
+                using (var webclient = new WebClient())
+                {
+                    return webclient.DownloadString(url);
+                }
             } catch (WebException)
             {
                 return null;

@@ -59,27 +59,32 @@ namespace driver_config_common.src.Driver.IO
             // Throws KeyNotFoundException when mode_config has no entry for instance.
             IInstanceConfig modeConfig = mode_config[instance];
 
-            //special case - e.g. a key must be written before any other changes can be accepted
-            if (!skip_nonscripted)
+            try
             {
-                // Runs before the scripts so that values such as a key are in place before the
-                // device accepts other changes.
-                NonScriptedExecutor nonScriptedParameterBuilder = new NonScriptedExecutor(groupsEnabled
-                                                                                            , productDescription.Funcbyte
-                                                                                            , null
-                                                                                            , nonScriptedSettings
-                                                                                            );
-                nonScriptedParameterBuilder.writeNonScriptedParameters(modeConfig);
+                //special case - e.g. a key must be written before any other changes can be accepted
+                if (!skip_nonscripted)
+                {
+                    // Runs before the scripts so that values such as a key are in place before the
+                    // device accepts other changes.
+                    NonScriptedExecutor nonScriptedParameterBuilder = new NonScriptedExecutor(groupsEnabled
+                                                                                                , productDescription.Funcbyte
+                                                                                                , null
+                                                                                                , nonScriptedSettings
+                                                                                                );
+                    nonScriptedParameterBuilder.writeNonScriptedParameters(modeConfig);
+                }
+
+                //parse config and send to device
+                parser.ParseScripts(scripts, modeConfig, parameterOperator_, internalVariableSelector, dali_endpoint, null);
             }
-
-            //parse config and send to device
-            parser.ParseScripts(scripts, modeConfig, parameterOperator_, internalVariableSelector, dali_endpoint, null);
-
-            // Only DALI uploads set this; it runs last so banks stay open for every script write.
-            // If parsing throws, the banks are not closed.
-            if(close_banks_function != null)
+            finally
             {
-                close_banks_function();
+                // Only DALI uploads set this; it runs last so banks stay open for every script
+                // write, and also when writing or parsing throws.
+                if(close_banks_function != null)
+                {
+                    close_banks_function();
+                }
             }
         }
     }

@@ -439,8 +439,8 @@ namespace driver_config_common.src.DriverInterfaces.NFC
         private bool CommitBufferInternal(Dictionary<uint, byte[]> banks_to_write)
         {
             logger.Trace("CommitBufferInternal with: [" + string.Join(", ", banks_to_write.Select(a => $"<{a.Key}: {BitConverter.ToString(a.Value)}>")) + "]");
-            // The commit path passes the count of entries, while current_bank counts from 1, so
-            // the last entry gives count/(count-1)*100. For 5 banks that is 125.
+            // current_bank counts from 1, so one more than the count of entries is passed and the
+            // last entry gives count/count*100, also for a single bank.
             uint total_banks = (uint)banks_to_write.Count;
             this.LoadProgressed?.Invoke(0.0f);
             uint current_bank = 0; // progress counter
@@ -452,7 +452,7 @@ namespace driver_config_common.src.DriverInterfaces.NFC
                 {
                     return false;
                 }
-                float progress = CalculateProgress(total_banks, ++current_bank);
+                float progress = CalculateProgress(total_banks + 1, ++current_bank);
                 logger.Trace(string.Format("CommitBufferInternal progress: {0}", progress));
                 this.LoadProgressed?.Invoke(progress);
             }

@@ -18,6 +18,8 @@ namespace driver_config_common.src.Ports.USB
 
         // Currently available devices
         private List<CompatibleUSBAdapter> availableDevices;
+        // Add and remove events arrive on separate watcher threads; one rescan runs at a time.
+        private readonly object rescanLock = new object();
         // USB management event watchers
         ManagementEventWatcher deviceAddedWatcher;
         ManagementEventWatcher deviceRemovedWatcher;
@@ -110,14 +112,19 @@ namespace driver_config_common.src.Ports.USB
         /// <param name="e">USB device added or removed.</param>
         private void DeviceAddRemove(object sender, EventArrivedEventArgs e)
         {
-            // Notify subscribers about device change (only if compatible devices removed or added).
-            int previous_device_count = availableDevices.Count;
-            // This runs on the WMI event thread. The whole device list is rescanned on every add
-            // or remove event, including events for devices that are not compatible.
-            availableDevices = FindCompatibleDevices();
-            // Only a change in count raises PortsUpdated. If one adapter is swapped for another
-            // between two events, the count stays the same and nothing is raised.
-            if (previous_device_count != availableDevices.Count)
+            bool changed;
+            lock (rescanLock)
+            {
+                // Notify subscribers about device change (only if compatible devices removed or added).
+                int previous_device_count = availableDevices.Count;
+                // This runs on the WMI event thread. The whole device list is rescanned on every add
+                // or remove event, including events for devices that are not compatible.
+                availableDevices = FindCompatibleDevices();
+                // Only a change in count raises PortsUpdated. If one adapter is swapped for another
+                // between two events, the count stays the same and nothing is raised.
+                changed = previous_device_count != availableDevices.Count;
+            }
+            if (changed)
             {
                 PortsUpdated?.Invoke();
             }
@@ -166,8 +173,9 @@ namespace driver_config_common.src.Ports.USB
                 Dictionary<string, ManagementObject> deviceList = new Dictionary<string, ManagementObject>();
 
                 using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(@"Select * From Win32_PnPEntity"))
+                using (ManagementObjectCollection entities = searcher.Get())
                 {
-                    foreach (ManagementObject mo in searcher.Get())
+                    foreach (ManagementObject mo in entities)
                     {
                         // Keyed by PNPDeviceID so that the controller links below can be resolved
                         // to their entity and description.
@@ -193,6 +201,7 @@ namespace driver_config_common.src.Ports.USB
                     // [device id] equals to the part after "Dependent", and is modified to end with "\\"
                     var id = fullDevInfo.Substring(fullDevInfo.IndexOf(USBInfMarker) + USBInfMarker.Length).Replace(@"""", "").Replace(@"\\", @"\");
                     ids.Add(id);
+                    device.Dispose();
                 }
 
                 USBControllerDeviceCollection.Dispose();
@@ -213,6 +222,11 @@ namespace driver_config_common.src.Ports.USB
 
                         devices.Add(new USBDeviceInfo(id, devicePath, description));
                     }
+                }
+
+                foreach (ManagementObject mo in deviceList.Values)
+                {
+                    mo.Dispose();
                 }
 
                 return devices;
