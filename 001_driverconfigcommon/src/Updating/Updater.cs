@@ -117,8 +117,10 @@ namespace driver_config_common.src.Updating
                     }
                 }
 
-                var webclient = new WebClient();
-                webclient.DownloadString(url);
+                using (var webclient = new WebClient())
+                {
+                    webclient.DownloadString(url);
+                }
                 return true;
             }
             catch (WebException)
