@@ -42,7 +42,7 @@ namespace driver_config_common.src.Driver
             {
                 return new [] { DriverMode.Default, DriverMode.TunableWhite};
             }
-            return new DriverMode[1];
+            return new[] { DriverMode.Default };
         }
     }
 }

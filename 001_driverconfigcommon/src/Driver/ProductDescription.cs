@@ -64,7 +64,7 @@ namespace driver_config_common.src.Driver
         public MultiModeBootstrapInfo MultiModeBootstrapInfo { get; set; }
 
         [JsonProperty("inter_instance_dependencies", Required = Required.AllowNull, NullValueHandling = NullValueHandling.Include)]
-        public InterInstanceDependencies IntraInstanceDependencies { get; set; }
+        public InterInstanceDependencies InterInstanceDependencies { get; set; }
 
 
 

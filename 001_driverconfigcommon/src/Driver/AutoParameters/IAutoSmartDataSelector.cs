@@ -7,10 +7,10 @@ namespace driver_config_common.src.Driver.AutoParameters
     public interface IAutoSmartDataSelector
     {
         /// <summary>
-        /// Picks parameter groups from the map; with eeprom_only set, only EEPROM parameters are
+        /// Picks parameter groups from the map; with for_nfc set, only EEPROM parameters are
         /// taken.
         /// </summary>
-        List<IBasedOnParameterIds> Select(IEnumerable<ParameterMap.Parameter> map_params, bool eeprom_only);
+        List<IBasedOnParameterIds> Select(IEnumerable<ParameterMap.Parameter> map_params, bool for_nfc);
     }
 
     public interface IBasedOnParameterIds

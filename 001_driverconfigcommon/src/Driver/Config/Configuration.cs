@@ -236,7 +236,7 @@ namespace driver_config_common.src.Driver.Config {
 
             // An exact match is required. A file with a V2 shape but a different version is
             // rejected here, and V1 is then tried.
-            if ( deserializedConfig.FormatVersion != 2 ) {
+            if ( deserializedConfig.FormatVersion != FormatVersion ) {
                 logger.Error("Formatversion not 2" );
                 return false;
             }
@@ -272,15 +272,13 @@ namespace driver_config_common.src.Driver.Config {
         }
 
         private static void MakeInternalChanges50iCFD(Dictionary<DriverMode, Dictionary<GroupInstance, IInstanceConfig>> internal_config, bool deserializing) {
-            // The two local names are swapped on the save path, so "instance1" is the key removed
-            // and "instance0" is the key added, whichever way the move goes.
-            var instance1 = deserializing ? GroupInstance.Instance1 : GroupInstance.Instance0;
-            var instance0 = deserializing ? GroupInstance.Instance0 : GroupInstance.Instance1;
+            var from_instance = deserializing ? GroupInstance.Instance1 : GroupInstance.Instance0;
+            var to_instance = deserializing ? GroupInstance.Instance0 : GroupInstance.Instance1;
             // To hack around parameters meant to be instance 0, but present in instance 1, we move the instance in the model
-            if ( internal_config[ DriverMode.Default ].ContainsKey( instance1 ) ) {
-                var value = internal_config[ DriverMode.Default ][ instance1 ];
-                internal_config[ DriverMode.Default ].Remove( instance1 );
-                internal_config[ DriverMode.Default ].Add( instance0, value );
+            if ( internal_config[ DriverMode.Default ].ContainsKey( from_instance ) ) {
+                var value = internal_config[ DriverMode.Default ][ from_instance ];
+                internal_config[ DriverMode.Default ].Remove( from_instance );
+                internal_config[ DriverMode.Default ].Add( to_instance, value );
             }
         }
 
@@ -315,7 +313,7 @@ namespace driver_config_common.src.Driver.Config {
             }
 
             var serializableConfiguration = new SerializableConfigurationV2() {
-                FormatVersion = 2,
+                FormatVersion = Configuration.FormatVersion,
                 Gtin = Gtin,
                 SwVersion = SwVersion?.ToString(),
                 Parameters = serializable_params

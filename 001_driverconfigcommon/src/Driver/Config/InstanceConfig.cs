@@ -279,8 +279,7 @@ namespace driver_config_common.src.Driver.Config
             }
             if (key is long)
             {
-                long longValue = (long)key;
-                return longValue;
+                return key;
             }
             // int, UInt16 and byte are widened to int, so callers never see a byte or ushort back
             // except for DALI command bytes.
@@ -288,15 +287,9 @@ namespace driver_config_common.src.Driver.Config
             {
                 return Convert.ToInt32(key);
             }
-            if (key is uint)
+            if (key is uint || key is ulong)
             {
-                uint unsignedValue = (uint)key;
-                return unsignedValue;
-            }
-            if (key is ulong)
-            {
-                ulong longValue = (ulong)key;
-                return longValue;
+                return key;
             }
             if (key.GetType() == typeof(string))
             {

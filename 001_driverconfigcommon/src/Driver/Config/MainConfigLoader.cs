@@ -64,7 +64,7 @@ namespace driver_config_common.src.Driver.Config
                 .Select(grpName => (grpName, featureGroups[grpName]))
                 .Where(a => a.Item2.Type == FeatureGroup.GroupType.Regular)
                 .Select(a => a.Item1);
-            var groupParamLinks = txInfoStore.GetTxInfoMatchingMultipleGroupIdentifiers(multiGroupIdentifier, task_set: ScriptGroupSelection.OnlyRegular);
+            var groupParamLinks = txInfoStore.GetTxInfoMatchingMultipleGroupIdentifiers(multiGroupIdentifier, selection: ScriptGroupSelection.OnlyRegular);
             // One link parser combines inter-group links and the group links, and is shared by
             // every script run below.
             var parameterLinkParser = new ParameterLinkParser(ParameterLinkCombiner.CombineLinks(instanceDescription.InterGroupParameterLinks, groupParamLinks.Select(a => a.Item2)));

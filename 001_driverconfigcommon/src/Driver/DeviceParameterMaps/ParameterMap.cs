@@ -262,21 +262,21 @@ namespace driver_config_common.src.Driver.DeviceParameterMaps
                 {
                     throw new ArgumentException("Filter must contain a max of two strings");
                 }
-                List<RawParameter> byteZeroList;
+                List<RawParameter> matchingParts;
                 if (filter.Length == 2)
                 {
                     // Matching uses Contains, so "BYTE_0" also matches names such as "X_BYTE_01".
-                    byteZeroList = allPartsOfMultiByte.Where(a => a.Name.Contains(filter[0]) || a.Name.Contains(filter[1])).ToList();
+                    matchingParts = allPartsOfMultiByte.Where(a => a.Name.Contains(filter[0]) || a.Name.Contains(filter[1])).ToList();
                 }
                 else
                 {
-                    byteZeroList = allPartsOfMultiByte.Where(a => a.Name.Contains(filter[0])).ToList();
+                    matchingParts = allPartsOfMultiByte.Where(a => a.Name.Contains(filter[0])).ToList();
                 }
-                if (byteZeroList.Count() > 0 && byteZeroList.Count() < 2)
+                if (matchingParts.Count() > 0 && matchingParts.Count() < 2)
                 {
-                    return new Parameter(byteZeroList.First());
+                    return new Parameter(matchingParts.First());
                 }
-                else if (byteZeroList.Count() >= 2)
+                else if (matchingParts.Count() >= 2)
                 {
                     throw new ArgumentException("Multiple first byte values in given RawParameter List!");
                 }
@@ -297,14 +297,14 @@ namespace driver_config_common.src.Driver.DeviceParameterMaps
                 var secondParameterName = allPartsOfMultiByte[1].Name;
 
                 var rawConverter = new RawParameterConverter();
-                var firstVaraibleName = rawConverter.GetVariableNameFromMultiByte(firstParameterName);
-                var secondVaraibleName = rawConverter.GetVariableNameFromMultiByte(secondParameterName);
+                var firstVariableName = rawConverter.GetVariableNameFromMultiByte(firstParameterName);
+                var secondVariableName = rawConverter.GetVariableNameFromMultiByte(secondParameterName);
 
-                if (secondVaraibleName != null && firstParameterName == secondVaraibleName)
+                if (secondVariableName != null && firstParameterName == secondVariableName)
                 {
                     return new Parameter(allPartsOfMultiByte[0]);
                 }
-                else if (firstVaraibleName != null && secondParameterName == firstVaraibleName)
+                else if (firstVariableName != null && secondParameterName == firstVariableName)
                 {
                     return new Parameter(allPartsOfMultiByte[1]);
                 }

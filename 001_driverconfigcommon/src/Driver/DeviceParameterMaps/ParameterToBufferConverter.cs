@@ -23,18 +23,18 @@ namespace driver_config_common.src.Driver.DeviceParameterMaps
             {
                 throw new InvalidProgramException("Conversions not possible on big-endian");
             }
-            ParameterMap.Parameter ParameterWithHighestEnd = parameters[0];
+            ParameterMap.Parameter parameterWithHighestEnd = parameters[0];
             foreach (var param in parameters)
             {
-                if (param?.MemoryAddress + BytesWritten(param) > ParameterWithHighestEnd.MemoryAddress + BytesWritten(ParameterWithHighestEnd))
+                if (param?.MemoryAddress + BytesWritten(param) > parameterWithHighestEnd.MemoryAddress + BytesWritten(parameterWithHighestEnd))
                 {
-                    ParameterWithHighestEnd = param;
+                    parameterWithHighestEnd = param;
                 }
             }
             // The image ends at the last byte written by any parameter, e.g. address 40 with
             // length 4 gives 44 bytes.
-            var highestAdress = ParameterWithHighestEnd.MemoryAddress + BytesWritten(ParameterWithHighestEnd);
-            var bytes = new byte[(long)highestAdress];
+            var highestAddress = parameterWithHighestEnd.MemoryAddress + BytesWritten(parameterWithHighestEnd);
+            var bytes = new byte[(long)highestAddress];
             foreach (var parameter in parameters)
             {
                 byte[] byteValue;
