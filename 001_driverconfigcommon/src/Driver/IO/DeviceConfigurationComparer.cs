@@ -32,8 +32,8 @@ namespace driver_config_common.src.Driver.IO
                 // pairs fall through to object.Equals.
                 if (obj1 is bool && obj2 is bool)
                 {
-                    bool bool_obj2 = (bool)obj1;
-                    bool bool_obj1 = (bool)obj2;
+                    bool bool_obj1 = (bool)obj1;
+                    bool bool_obj2 = (bool)obj2;
                     return bool_obj1 == bool_obj2;
                 }
 
@@ -116,9 +116,9 @@ namespace driver_config_common.src.Driver.IO
 
             // The keys are copied first because the special case below assigns into reference,
             // which would invalidate a live enumeration of reference.Keys.
-            var referencKeys = reference.Keys.ToList();
+            var referenceKeys = reference.Keys.ToList();
 
-            foreach (string itemKey in referencKeys)
+            foreach (string itemKey in referenceKeys)
             {
                 //skip readonly values starting with an underscore, smart data parameters and statistics variables
                 if (itemKey.StartsWith("_")
@@ -160,7 +160,7 @@ namespace driver_config_common.src.Driver.IO
                 }
                 else
                 {
-                    ParserObjectComparer setStringComparer = new ParserObjectComparer();
+                    ParserObjectComparer valueComparer = new ParserObjectComparer();
 
                     //oemGtin and oemIdNumber are compared as numeric values
                     if (itemKey == "oemGtin" ||
@@ -178,7 +178,7 @@ namespace driver_config_common.src.Driver.IO
                             differences.Add(itemKey, (refVal, curVal));
                         }
                     }
-                    else if (!setStringComparer.Equals(curVal, refVal))
+                    else if (!valueComparer.Equals(curVal, refVal))
                     {
                         var logText = $"{itemKey} - device: {curVal}, configuration has {refVal}";
                         logger.Trace(logText);

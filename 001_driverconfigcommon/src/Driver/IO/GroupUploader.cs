@@ -33,7 +33,7 @@ namespace driver_config_common.src.Driver.IO
             NonScriptedExecutor.GroupsEnabled groupsEnabled
             )
         {
-            IMappedParameterOperator parameterOperator_ = null;
+            IMappedParameterOperator parameterOperator = null;
             driver_config_common.src.DriverInterfaces.DALI.IDaliEndpoint dali_endpoint = null;
             Action close_banks_function = null;
 
@@ -43,11 +43,11 @@ namespace driver_config_common.src.Driver.IO
             // passed on as null.
             if (map != null)
             {
-                (parameterOperator_, dali_endpoint, close_banks_function) = InstanceMappedParameterOperatorCreator.Create(hw, map, viaNFC, instance);
+                (parameterOperator, dali_endpoint, close_banks_function) = InstanceMappedParameterOperatorCreator.Create(hw, map, viaNFC, instance);
 
                 if (viaNFC)
                 {
-                    nonScriptedSettings = new NonScriptedExecutor.NFCNonScriptedSettings(parameterOperator_);
+                    nonScriptedSettings = new NonScriptedExecutor.NFCNonScriptedSettings(parameterOperator);
                 }
                 else
                 {
@@ -75,7 +75,7 @@ namespace driver_config_common.src.Driver.IO
                 }
 
                 //parse config and send to device
-                parser.ParseScripts(scripts, modeConfig, parameterOperator_, internalVariableSelector, dali_endpoint, null);
+                parser.ParseScripts(scripts, modeConfig, parameterOperator, internalVariableSelector, dali_endpoint, null);
             }
             finally
             {

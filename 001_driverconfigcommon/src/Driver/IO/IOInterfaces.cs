@@ -21,7 +21,7 @@ namespace driver_config_common.src.Driver.IO
 
     public interface IFeaturegroupTransactionInfoStore
     {
-        List<(ScriptGroup tx_info, ParameterLinks links)> GetTxInfoMatchingMultipleGroupIdentifiers(IEnumerable<string> groupNames, ScriptGroupSelection task_set);
+        List<(ScriptGroup tx_info, ParameterLinks links)> GetTxInfoMatchingMultipleGroupIdentifiers(IEnumerable<string> groupNames, ScriptGroupSelection selection);
     }
 
     public interface IParser
@@ -57,7 +57,7 @@ namespace driver_config_common.src.Driver.IO
         void UploadGroups(ProductDescription productDescription, IHardwareInterfaces hw, ParameterMap map,
                           IInternalVariableSelector internalVariableSelector, IEnumerable<Script> scripts, bool viaNFC,
                           Dictionary<GroupInstance, IInstanceConfig> mode_config, GroupInstance instance,
-                          bool after_plugin, NonScriptedExecutor.GroupsEnabled groupsEnabled);
+                          bool skip_nonscripted, NonScriptedExecutor.GroupsEnabled groupsEnabled);
     }
 
     public interface IUniversalParameterUploader

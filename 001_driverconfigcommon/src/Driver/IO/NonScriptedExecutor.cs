@@ -223,7 +223,7 @@ namespace driver_config_common.src.Driver.IO
             {
                 // The default mode must come from the instance config. Without it no stored mode
                 // could be told apart from an unknown one, so the read aborts.
-                defaultSetMode = ((IDynamicVariables)instanceConfig).GetByteValue("_defaultConnectorMode", true);
+                defaultSetMode = instanceConfig.GetByteValue("_defaultConnectorMode", true);
             }
             catch (Exception)
             {
@@ -237,37 +237,37 @@ namespace driver_config_common.src.Driver.IO
                 // that sets it to true.
                 if (support_dirctrl)
                 {
-                    ((IDynamicVariables)instanceConfig).SetValue("simpleControl", true);
+                    instanceConfig.SetValue("simpleControl", true);
                 }
-                ((IDynamicVariables)instanceConfig).SetValue("isetBySw", true);
-                ((IDynamicVariables)instanceConfig).SetValue("ntcEnabled", false);
+                instanceConfig.SetValue("isetBySw", true);
+                instanceConfig.SetValue("ntcEnabled", false);
             }
             else if (isetmode == 0x02)
             {
                 if (support_dirctrl)
                 {
-                    ((IDynamicVariables)instanceConfig).SetValue("simpleControl", false);
+                    instanceConfig.SetValue("simpleControl", false);
                 }
-                ((IDynamicVariables)instanceConfig).SetValue("isetBySw", true);
-                ((IDynamicVariables)instanceConfig).SetValue("ntcEnabled", true);
+                instanceConfig.SetValue("isetBySw", true);
+                instanceConfig.SetValue("ntcEnabled", true);
             }
             else if (isetmode == 0x01)
             {
                 if (support_dirctrl)
                 {
-                    ((IDynamicVariables)instanceConfig).SetValue("simpleControl", false);
+                    instanceConfig.SetValue("simpleControl", false);
                 }
-                ((IDynamicVariables)instanceConfig).SetValue("isetBySw", true);
-                ((IDynamicVariables)instanceConfig).SetValue("ntcEnabled", false);
+                instanceConfig.SetValue("isetBySw", true);
+                instanceConfig.SetValue("ntcEnabled", false);
             }
             else if (isetmode == defaultSetMode)
             {
                 if (support_dirctrl)
                 {
-                    ((IDynamicVariables)instanceConfig).SetValue("simpleControl", false);
+                    instanceConfig.SetValue("simpleControl", false);
                 }
-                ((IDynamicVariables)instanceConfig).SetValue("isetBySw", false);
-                ((IDynamicVariables)instanceConfig).SetValue("ntcEnabled", false);
+                instanceConfig.SetValue("isetBySw", false);
+                instanceConfig.SetValue("ntcEnabled", false);
             }
             else
             {
@@ -277,17 +277,17 @@ namespace driver_config_common.src.Driver.IO
 
                 if (support_dirctrl)
                 {
-                    ((IDynamicVariables)instanceConfig).SetValue("simpleControl", false);
+                    instanceConfig.SetValue("simpleControl", false);
                 }
-                ((IDynamicVariables)instanceConfig).SetValue("isetBySw", false);
-                ((IDynamicVariables)instanceConfig).SetValue("ntcEnabled", false);
+                instanceConfig.SetValue("isetBySw", false);
+                instanceConfig.SetValue("ntcEnabled", false);
             }
 
             if (groups.SwitchControl)
             {
                 // Switch control is bit 0x20 of the function byte.
                 byte func = settings.ReadFuncByte();
-                ((IDynamicVariables)instanceConfig).SetValue("switchControlEnabled", ((func & 0x20) > 0));
+                instanceConfig.SetValue("switchControlEnabled", ((func & 0x20) > 0));
             }
             return deviceHasMultifunctionIncompatibility;
         }
@@ -323,14 +323,14 @@ namespace driver_config_common.src.Driver.IO
                 if (funcByte == 0x01)
                 {
                     byte e2_51 = settings.ReadE2(0x33);
-                    ((IDynamicVariables)instanceConfig).SetValue("oneAddressMode", ((e2_51 & 0x04) <= 0));
+                    instanceConfig.SetValue("oneAddressMode", ((e2_51 & 0x04) <= 0));
                     if (groups.NTC)
                     {
-                        ((IDynamicVariables)instanceConfig).SetValue("ntcEnabled", ((e2_51 & 0x10) > 0));
+                        instanceConfig.SetValue("ntcEnabled", ((e2_51 & 0x10) > 0));
                     }
                     if (groups.SwitchControl)
                     {
-                        ((IDynamicVariables)instanceConfig).SetValue("switchControlEnabled", ((e2_51 & 0x20) > 0));
+                        instanceConfig.SetValue("switchControlEnabled", ((e2_51 & 0x20) > 0));
                     }
                 }
                 else if (funcByte == 0x02)
@@ -338,11 +338,11 @@ namespace driver_config_common.src.Driver.IO
                     byte func = settings.ReadFuncByte();
                     if (groups.NTC)
                     {
-                        ((IDynamicVariables)instanceConfig).SetValue("ntcEnabled", ((func & 0x08) > 0));
+                        instanceConfig.SetValue("ntcEnabled", ((func & 0x08) > 0));
                     }
                     if (groups.SwitchControl)
                     {
-                        ((IDynamicVariables)instanceConfig).SetValue("switchControlEnabled", ((func & 0x20) > 0));
+                        instanceConfig.SetValue("switchControlEnabled", ((func & 0x20) > 0));
                     }
                 }
             }
@@ -364,14 +364,14 @@ namespace driver_config_common.src.Driver.IO
                 try
                 {
                     // This is read only to fail early, and to serve as the mode when no flag is set.
-                    defaultSetMode = ((IDynamicVariables)instanceConfig).GetByteValue("_defaultConnectorMode", true);
+                    defaultSetMode = instanceConfig.GetByteValue("_defaultConnectorMode", true);
                 }
                 catch (Exception)
                 {
                     throw new Exception("multifunction device has no _defaultConnectorMode!");
                 }
 
-                if (((IDynamicVariables)instanceConfig).GetBoolValue("ntcEnabled"))
+                if (instanceConfig.GetBoolValue("ntcEnabled"))
                 {
                     defaultSetMode = 0x02;
                     if(support_dirctrl)
@@ -456,7 +456,7 @@ namespace driver_config_common.src.Driver.IO
                     byte e2_51 = settings.ReadE2(0x33);
                     if (groups.SwitchControl)
                     {
-                        if (((IDynamicVariables)instanceConfig).GetBoolValue("switchControlEnabled"))
+                        if (instanceConfig.GetBoolValue("switchControlEnabled"))
                         {
                             e2_51 = (byte)(e2_51 | 0x20);
                         }
@@ -467,7 +467,7 @@ namespace driver_config_common.src.Driver.IO
                     }
                     if (groups.NTC)
                     {
-                        if (((IDynamicVariables)instanceConfig).GetBoolValue("ntcEnabled"))
+                        if (instanceConfig.GetBoolValue("ntcEnabled"))
                         {
                             e2_51 = (byte)(e2_51 | 0x10);
                         }
@@ -476,7 +476,7 @@ namespace driver_config_common.src.Driver.IO
                             e2_51 = (byte)(e2_51 & (~(0x10)));
                         }
                     }
-                    if (((IDynamicVariables)instanceConfig).GetBoolValue("oneAddressMode"))
+                    if (instanceConfig.GetBoolValue("oneAddressMode"))
                     {
                         e2_51 = (byte)(e2_51 & (~(0x04)));
                     }
@@ -494,7 +494,7 @@ namespace driver_config_common.src.Driver.IO
                     byte func = settings.ReadFuncByte();
                     if (groups.SwitchControl)
                     {
-                        if (((IDynamicVariables)instanceConfig).GetBoolValue("switchControlEnabled"))
+                        if (instanceConfig.GetBoolValue("switchControlEnabled"))
                         {
                             func = (byte)(func | 0x20);
                         }
@@ -505,7 +505,7 @@ namespace driver_config_common.src.Driver.IO
                     }
                     if (groups.NTC)
                     {
-                        if (((IDynamicVariables)instanceConfig).GetBoolValue("ntcEnabled"))
+                        if (instanceConfig.GetBoolValue("ntcEnabled"))
                         {
                             // NTC is bit 0x08 here, but bit 0x10 in the E2 layout.
                             func = (byte)(func | 0x08);

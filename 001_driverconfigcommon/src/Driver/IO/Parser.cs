@@ -375,8 +375,8 @@ namespace driver_config_common.src.Driver.IO
                         {
                             // The value to write is resolved first and the bank and address after
                             // it. The order of the reads does not affect the result.
-                            var target = GetUInt16ValueForArg(instanceConfig, 3);
-                            daliEndpoint.WriteMemory16(GetByteValueForArg(instanceConfig, 1), GetByteValueForArg(instanceConfig, 2), target, true);
+                            var value = GetUInt16ValueForArg(instanceConfig, 3);
+                            daliEndpoint.WriteMemory16(GetByteValueForArg(instanceConfig, 1), GetByteValueForArg(instanceConfig, 2), value, true);
                             break;
                         }
                     case "WriteMemoryLong":

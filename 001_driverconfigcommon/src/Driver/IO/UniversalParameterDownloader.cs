@@ -56,9 +56,7 @@ namespace driver_config_common.src.Driver.IO
         {
             logger.Trace("ReadMainConfig()");
             
-            // This is a non-short-circuit &, but both operands are plain bools, so the result is
-            // the same as &&.
-            if (isNFC & isInfineon)
+            if (isNFC && isInfineon)
             {
                 var id = productDescription.ModeDescriptions[DriverMode.Default][GroupInstance.Instance1];
                 var infineonCfg = new InstanceConfig();
@@ -103,7 +101,7 @@ namespace driver_config_common.src.Driver.IO
 
                         logger.Debug( "Downloading parameters for instance {} in mode {} with groups {}", instance, mode, string.Join(",", all_groups));
 
-                        (IMappedParameterOperator mappedParameterOperator, IDaliEndpoint endPoint, Action disposer) = InstanceMappedParameterOperatorCreator.Create(hw, map, isNFC, instance);
+                        (IMappedParameterOperator mappedParameterOperator, IDaliEndpoint endPoint, Action close_banks_function) = InstanceMappedParameterOperatorCreator.Create(hw, map, isNFC, instance);
 
                         ScriptGroup auto_scriptgroup = null;
                         // Auto scripts are skipped for the Shared instance in modes other than

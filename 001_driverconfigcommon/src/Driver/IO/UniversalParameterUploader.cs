@@ -77,7 +77,7 @@ namespace driver_config_common.src.Driver.IO
                         viaNFC,
                         config,
                         instance,
-                        after_plugin: false,
+                        skip_nonscripted: false,
                         new NonScriptedExecutor.GroupsEnabled(group_ids)
                     );
                 }

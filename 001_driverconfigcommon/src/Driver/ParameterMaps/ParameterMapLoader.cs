@@ -40,19 +40,19 @@ namespace driver_config_common.src.Driver.ParameterMaps
                     // The lower 32 bits give the product ID. Example: 0x0000000200001234 gives
                     // product 4660 and structure 2.
                     uint productID = (uint)(versions.freedom_map_id.Value & uint.MaxValue); //mask off structure ID
-                    string file_name = String.Format($"Parameters_{productID}_{structureID}.json");
+                    string file_name = $"Parameters_{productID}_{structureID}.json";
 
                     path = Path.Combine(this.installationConfigFilesPath, "ParameterMemoryMaps", "Freedom",  file_name);
                 }
                 else if (versions.IsUniParameterMap)
                 {
-                    string file_name = String.Format($"Parameters_{versions.UniParameterMapId.ProductId}_{versions.UniParameterMapId.StructureId}.json");
+                    string file_name = $"Parameters_{versions.UniParameterMapId.ProductId}_{versions.UniParameterMapId.StructureId}.json";
 
                     path = Path.Combine(this.installationConfigFilesPath, "ParameterMemoryMaps", "UniParameterMaps", file_name);
                 }
                 else
                 {
-                    string file_name = String.Format($"Parameters_{versions.major}_{versions.minor}.json");
+                    string file_name = $"Parameters_{versions.major}_{versions.minor}.json";
 
                     path = Path.Combine(this.installationConfigFilesPath, "ParameterMemoryMaps", file_name);
                 }

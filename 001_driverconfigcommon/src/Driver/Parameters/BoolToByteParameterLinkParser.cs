@@ -32,15 +32,15 @@ namespace driver_config_common.src.Driver.Parameters
 
             // find all boolean to byte ids that have this key as an element
             // and could therefore potentially be updated when it changes
-            foreach (var tupo in this.b2blinks.Where((a) => a.ValueMap.ContainsValue(key)))
+            foreach (var link in this.b2blinks.Where((a) => a.ValueMap.ContainsValue(key)))
             {
                 // Cases
                 //  1. triggered true -> byte value.
                 if ((bool)value)
                 {
-                    var mappedValue = tupo.ValueMap.Where((a) => a.Value == key).First().Key;
+                    var mappedValue = link.ValueMap.Where((a) => a.Value == key).First().Key;
 
-                    r.Add(tupo.ByteId, mappedValue);
+                    r.Add(link.ByteId, mappedValue);
                 }
                 //  2. byte rx'd and all bools set to false == triggered false.
                 //  3. triggered false but any remaining bool is true.
@@ -55,37 +55,37 @@ namespace driver_config_common.src.Driver.Parameters
                     if ((bool)this.getValue.Invoke(key))
                     {
                         byte setByteTo;
-                        if (tupo.ValueMap.Count == 2)
+                        if (link.ValueMap.Count == 2)
                         {
-                            setByteTo = tupo.ValueMap.Where((a) => a.Value != key).First().Key;
+                            setByteTo = link.ValueMap.Where((a) => a.Value != key).First().Key;
                         }
                         else
                         {
-                            setByteTo = tupo.ByteDefaultValue;
+                            setByteTo = link.ByteDefaultValue;
                         }
 
-                        r.Add(tupo.ByteId, setByteTo);
+                        r.Add(link.ByteId, setByteTo);
                     }
                 }
             }
 
             // Check if the sent value is a byte being linked to
             // another value and modify that value
-            foreach (var keyval in this.b2blinks.Where((a) => a.ByteId == key))
+            foreach (var link in this.b2blinks.Where((a) => a.ByteId == key))
             {
                 byte byte_value = Convert.ToByte(value);
-                if (keyval.ValueMap.ContainsKey(byte_value))
+                if (link.ValueMap.ContainsKey(byte_value))
                 {
-                    r.Add(keyval.ValueMap[byte_value], true);
+                    r.Add(link.ValueMap[byte_value], true);
 
-                    foreach (var pair in keyval.ValueMap.Where(a => !(a.Key == byte_value)))
+                    foreach (var pair in link.ValueMap.Where(a => !(a.Key == byte_value)))
                     {
                         r.Add(pair.Value, false);
                     }
                 }
                 else
                 {
-                    foreach (var pair in keyval.ValueMap)
+                    foreach (var pair in link.ValueMap)
                     {
                         r.Add(pair.Value, false);
                     }

@@ -13,11 +13,11 @@ namespace driver_config_common.src.Driver.Parameters
             IEnumerable<ParameterLinks> instance_intra_group_links)
         {
             var result = new ParameterLinks();
-            foreach (var log in instance_intra_group_links)
+            foreach (var links in instance_intra_group_links)
             {
-                if (log != null)
+                if (links != null)
                 {
-                    result = result.MergeTwo(log);
+                    result = result.MergeTwo(links);
                 }
             }
             if (instance_inter_group_links != null)

@@ -194,25 +194,25 @@ namespace driver_config_common.src.Driver.Parameters
                 var overrideValueLinks = this.links.OverrideValueLinks;
                 if (overrideValueLinks != null)
                 {
-                    foreach (var id in overrideValueLinks.Where<OverrideValueLink>((a) => (a.Val1Id == key || a.Val2Id == key)))
+                    foreach (var link in overrideValueLinks.Where((a) => (a.Val1Id == key || a.Val2Id == key)))
                     {
                         var val = Convert.ToUInt32(value);
-                        if (key == id.Val1Id)
+                        if (key == link.Val1Id)
                         {
-                            uint? calculatedVal1Value = this.GetOverrideLinkTargetValue(val, id.Val1OverrideValue, id.Val1DefaultValue, id.Val2OverrideValue, id.Val2DefaultValue);
+                            uint? calculatedVal1Value = this.GetOverrideLinkTargetValue(val, link.Val1OverrideValue, link.Val1DefaultValue, link.Val2OverrideValue, link.Val2DefaultValue);
 
                             if (calculatedVal1Value != null)
                             {
-                                r.Add(id.Val2Id, calculatedVal1Value.Value);
+                                r.Add(link.Val2Id, calculatedVal1Value.Value);
                             }
                         }
-                        else if (key == id.Val2Id)
+                        else if (key == link.Val2Id)
                         {
-                            uint? calculatedVal2Value = this.GetOverrideLinkTargetValue(val, id.Val2OverrideValue, id.Val2DefaultValue, id.Val1OverrideValue, id.Val1DefaultValue);
+                            uint? calculatedVal2Value = this.GetOverrideLinkTargetValue(val, link.Val2OverrideValue, link.Val2DefaultValue, link.Val1OverrideValue, link.Val1DefaultValue);
 
                             if (calculatedVal2Value != null)
                             {
-                                r.Add(id.Val1Id, calculatedVal2Value.Value);
+                                r.Add(link.Val1Id, calculatedVal2Value.Value);
                             }
                         }
                     }
@@ -249,7 +249,7 @@ namespace driver_config_common.src.Driver.Parameters
                     return v;
                 }
 
-                return ((IDynamicVariables)this.config).GetValue(key, true);
+                return this.config.GetValue(key, true);
             }
 
             private ushort GetUInt16Value(string key)
@@ -292,7 +292,7 @@ namespace driver_config_common.src.Driver.Parameters
                                 v_val = this.GetValue(multiChannelPowerIds.VoltageIds[i]);
                             }
 
-                            object c_val; ;
+                            object c_val;
                             if (multiChannelPowerIds.CurrentIds[i] == key)
                             {
                                 c_val = value;
@@ -349,24 +349,24 @@ namespace driver_config_common.src.Driver.Parameters
                         r.Add(multiChannelCurrentScaling.BaseCurrentId, scale_data.base_current);
                         for (int i = 0; i < scale_and_current_values.Count; ++i)
                         {
-                            string curentId = scale_and_current_values[i].Item1;
-                            string scaleId = multiChannelCurrentScaling.IdsToScaleIds[curentId];
+                            string currentId = scale_and_current_values[i].Item1;
+                            string scaleId = multiChannelCurrentScaling.IdsToScaleIds[currentId];
                             byte scaleValue = scale_data.scale_values[i];
                             r.Add(scaleId, scaleValue);
                         }
 
-                        var actualCurrentSettngs = MultiChannelScalingCalculator.GetCurrentValuesFromRawValues(scale_data);
+                        var actualCurrentSettings = MultiChannelScalingCalculator.GetCurrentValuesFromRawValues(scale_data);
                         for (int i = 0; i < scale_and_current_values.Count; ++i)
                         {
-                            string curentId = scale_and_current_values[i].Item1;
-                            var curval = actualCurrentSettngs.current_values[i];
+                            string currentId = scale_and_current_values[i].Item1;
+                            var curval = actualCurrentSettings.current_values[i];
                             // This overwrites the requested current with the achievable one. The
                             // outer merge then restores the edited key's raw value.
-                            r.Add(curentId, (double)curval);
+                            r.Add(currentId, (double)curval);
                         }
 
                         double total = 0.0;
-                        foreach (var cur in actualCurrentSettngs.current_values)
+                        foreach (var cur in actualCurrentSettings.current_values)
                         {
                             total += cur;
                         }
@@ -382,7 +382,7 @@ namespace driver_config_common.src.Driver.Parameters
                             scale_and_current_values.Add((id, this.GetUInt16Value(id)));
                         }
 
-                        var actualCurrentSettngs = MultiChannelScalingCalculator.GetCurrentValuesFromRawValues(
+                        var actualCurrentSettings = MultiChannelScalingCalculator.GetCurrentValuesFromRawValues(
                               new MultiChannelCurrentScaleData()
                               {
                                   base_current = Convert.ToUInt16(value),
@@ -399,12 +399,12 @@ namespace driver_config_common.src.Driver.Parameters
                                                      .Where((a) => a.Value == scale_id)
                                                      .First()
                                                      .Key;
-                            var curval = actualCurrentSettngs.current_values[i];
+                            var curval = actualCurrentSettings.current_values[i];
                             r.Add(current_parameter_key, (double)curval);
                         }
 
                         double total = 0.0;
-                        foreach (var cur in actualCurrentSettngs.current_values)
+                        foreach (var cur in actualCurrentSettings.current_values)
                         {
                             total += cur;
                         }
@@ -418,9 +418,7 @@ namespace driver_config_common.src.Driver.Parameters
 
             private IDictionary<string, object> ParseBoolLinks(string key, object value)
             {
-                var result = this.ParsePositiveBoolLinks(key, value);
-
-                return result;
+                return this.ParsePositiveBoolLinks(key, value);
             }
 
             /// <summary>

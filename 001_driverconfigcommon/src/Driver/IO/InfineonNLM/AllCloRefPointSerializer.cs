@@ -16,7 +16,7 @@ namespace driver_config_common.src.Driver.IO.InfineonNLM
         {
             this.referencePointSerializer = referencePointSerializer;
         }
-        public List<(uint dctop, uint output)> GetReferencePointValues(InfineonRefPointBytes bytes)
+        public List<(uint dc, uint otc)> GetReferencePointValues(InfineonRefPointBytes bytes)
         {
             var refPoints = new List<(uint,uint)>();
             // Bytes 0 to 3 pair with duty_cycle_1_to_4 and bytes 4 to 7 pair with
@@ -38,7 +38,7 @@ namespace driver_config_common.src.Driver.IO.InfineonNLM
             return refPoints;
         }
 
-        public InfineonRefPointBytes GetReferencePointBytes((uint dc_max, uint output)[] refPointsValues)
+        public InfineonRefPointBytes GetReferencePointBytes((uint dc, uint otc)[] refPointsValues)
         {
             // Points beyond the eighth are ignored. Fewer than eight points means the second set
             // of four gets fewer points.

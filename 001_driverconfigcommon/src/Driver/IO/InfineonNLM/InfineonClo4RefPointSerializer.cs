@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using FourReferenceBytes = (byte dc_tops_byte, byte[] full_ref_bytes);
 
 namespace driver_config_common.src.Driver.IO.InfineonNLM
 {
@@ -58,10 +57,10 @@ namespace driver_config_common.src.Driver.IO.InfineonNLM
         /// </summary>
         private (uint dc, uint otc) GetReferencePointValueFromByteAndTopTwoBits(byte ref_byte, uint dc_top_twobits)
         {
-            uint otc = (uint)((ref_byte & 0b1111_0000) >> 4);
-            uint dc = (dc_top_twobits << 4) + otc;
-            uint dc_low4 = (uint)(ref_byte & 0b1111);
-            return (dc, dc_low4);
+            uint dc_bottom_nibble = (uint)((ref_byte & 0b1111_0000) >> 4);
+            uint dc = (dc_top_twobits << 4) + dc_bottom_nibble;
+            uint otc = (uint)(ref_byte & 0b1111);
+            return (dc, otc);
         }
     }
 }

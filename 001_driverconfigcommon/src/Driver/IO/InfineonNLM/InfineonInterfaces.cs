@@ -24,8 +24,8 @@ namespace driver_config_common.src.Driver.IO.InfineonNLM
 
     internal interface IAllCloRefPointSerializer
     {
-        List<(uint dctop, uint output)> GetReferencePointValues(InfineonRefPointBytes bytes);
-        InfineonRefPointBytes GetReferencePointBytes((uint dc_max, uint output)[] refPointsValues);
+        List<(uint dc, uint otc)> GetReferencePointValues(InfineonRefPointBytes bytes);
+        InfineonRefPointBytes GetReferencePointBytes((uint dc, uint otc)[] refPointsValues);
     }
 
     internal interface IInfineonCLOByteCalculator

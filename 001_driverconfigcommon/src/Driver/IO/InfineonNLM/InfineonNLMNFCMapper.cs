@@ -14,10 +14,10 @@ namespace driver_config_common.src.Driver.IO.InfineonNLM
     public class InfineonNLMNFCMapper
     {
         private static Logger logger = LogManager.GetCurrentClassLogger();
-        private readonly IInfineonCLOByteCalculator cLOByteCalculator;
-        internal InfineonNLMNFCMapper(IInfineonCLOByteCalculator cLOByteCalculator)
+        private readonly IInfineonCLOByteCalculator cloByteCalculator;
+        internal InfineonNLMNFCMapper(IInfineonCLOByteCalculator cloByteCalculator)
         {
-            this.cLOByteCalculator = cLOByteCalculator;
+            this.cloByteCalculator = cloByteCalculator;
         }
         /// <summary>
         /// Reference points 5-8 sit at addresses 4-7, before points 1-4 at 8-11.
@@ -56,7 +56,7 @@ namespace driver_config_common.src.Driver.IO.InfineonNLM
         {
             // The CLO pair is written only when both values are present, because the eight points
             // are derived from them together.
-            if (paramVariables.TryGetValue("CLO_NLM_DC1", out object? dc_value) && paramVariables.TryGetValue("CLO_NLM_OTC2", out object? clo_end))
+            if (paramVariables.TryGetValue("CLO_NLM_DC1", out object dc_value) && paramVariables.TryGetValue("CLO_NLM_OTC2", out object clo_end))
             {
                 uint dc1 = Convert.ToUInt32(dc_value);
                 uint otc_end = Convert.ToUInt32(clo_end);
@@ -116,11 +116,11 @@ namespace driver_config_common.src.Driver.IO.InfineonNLM
                 b.ReadMemory(map["CLO_RefPoint8_Byte"])
             };
             InfineonRefPointBytes bytes = new(top_two_bits_1_to_4, top_two_bits_5_to_8, byte_array);
-            return cLOByteCalculator.GetTwoPointCLOValues(bytes);
+            return cloByteCalculator.GetTwoPointCLOValues(bytes);
         }
         private void WriteCLOSettings(INFCBuffer b, uint dc_value, uint otc_end)
         {
-            InfineonRefPointBytes bytes = cLOByteCalculator.GetRefPointBytesForTwoPointCLO(dc_value, otc_end);
+            InfineonRefPointBytes bytes = cloByteCalculator.GetRefPointBytesForTwoPointCLO(dc_value, otc_end);
             b.WriteMemory(map["CLO_RefPoint1_Byte"], bytes.ref_point_bytes.ElementAt(0));
             b.WriteMemory(map["CLO_RefPoint2_Byte"], bytes.ref_point_bytes.ElementAt(1));
             b.WriteMemory(map["CLO_RefPoint3_Byte"], bytes.ref_point_bytes.ElementAt(2));
@@ -140,7 +140,7 @@ namespace driver_config_common.src.Driver.IO.InfineonNLM
             Dictionary<string, object> dict = [];
             foreach (string id in paramVariables)
             {
-                object? value = null;
+                object value = null;
                 switch (id)
                 {
                     case "outputCurrent":
