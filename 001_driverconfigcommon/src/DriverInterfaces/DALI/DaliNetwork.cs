@@ -89,7 +89,7 @@ namespace driver_config_common.src.DriverInterfaces.DALI
                     response = port.SendQuery(Constants.Addressing_Commands.COMPARE, 0);
                     // With a specific devAddress, a single clean reply is treated as nothing left
                     // to separate, which ends the loop.
-                    if (devAddress != 0xFF && response == 0xff)
+                    if (devAddress != 0xFF && response == Constants.Addressing_Commands.YES_VALUE)
                     {
                         //If there is more than one device on the bus, a single device means that the broadcast initialisation has been done after the device has received an address
                         logger.Trace("Leaving one device with devAddress", devAddress);
@@ -237,7 +237,7 @@ namespace driver_config_common.src.DriverInterfaces.DALI
             byte response;
             try
             {
-                response = port.SendQuery(DaliNetwork.ShortAddressToDeviceAddress(shortAddress), 0x91);
+                response = port.SendQuery(DaliNetwork.ShortAddressToDeviceAddress(shortAddress), Constants.QUERY_CONTROL_GEAR_PRESENT);
             }
             catch (DaliPortHelper.MultipleResponseException)
             {
@@ -293,12 +293,12 @@ namespace driver_config_common.src.DriverInterfaces.DALI
                             try
                             {
                                 busItem.gtin = deviceEndPoint.ReadGTIN();
-                                Func<driver_config_common.src.Driver.DriverSoftwareVersion, bool> isExtendedSwVerBound = null;
+                                Func<DriverSoftwareVersion, bool> isExtendedSwVerBound = null;
                                 if (isExtended != null)
                                 {
                                     // Binds the GTIN just read, so the extended version check is
                                     // made per device. This relies on ReadGTIN running first.
-                                    isExtendedSwVerBound = (driver_config_common.src.Driver.DriverSoftwareVersion base_version) => isExtended(busItem.gtin, base_version);
+                                    isExtendedSwVerBound = (DriverSoftwareVersion base_version) => isExtended(busItem.gtin, base_version);
                                 }
                                 busItem.swVersion = deviceEndPoint.ReadSwVersion(isExtendedSwVerBound);
                                 busItem.serial = deviceEndPoint.ReadSerial();
@@ -356,7 +356,7 @@ namespace driver_config_common.src.DriverInterfaces.DALI
             // check for unaddressed devices
             try
             {
-                port.SendQuery(0xFF, 0x96, 16);
+                port.SendQuery(0xFF, Constants.QUERY_MISSING_SHORT_ADDRESS, 16);
                 DaliBusItem busItem = new DaliBusItem
                 {
                     type = DaliBusItemType.Unaddressed,

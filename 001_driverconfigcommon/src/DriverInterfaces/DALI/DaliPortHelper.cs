@@ -86,7 +86,7 @@ namespace driver_config_common.src.DriverInterfaces.DALI
             byte talkControl = (byte)((bits == 17) ? 0x59 : 0x51);
 
             if (twice)
-                talkControl |= (byte)0x80;
+                talkControl |= 0x80;
 
             byte[] bytes = { talkControl, address, command };
             byte errorCode = 0;
@@ -224,10 +224,10 @@ namespace driver_config_common.src.DriverInterfaces.DALI
         public void DirectControl(byte deviceAddress, byte level)
         {
             byte talkControl = 0x51;
-            byte ADA = GetAddressByte(deviceAddress, true);
+            byte addressByte = GetAddressByte(deviceAddress, true);
 
             byte errorCode = 0;
-            byte[] bytes = { talkControl, ADA, level };
+            byte[] bytes = { talkControl, addressByte, level };
             SendRetry(DALI_RETRIES, bytes, ref errorCode);
         }
 

@@ -46,11 +46,10 @@ namespace driver_config_common.src.DriverInterfaces.NFC
         {
             if (allow_buffered)
             {
-                long? buffer = buffered_gtin;
-                if (buffer.HasValue)
+                if (buffered_gtin.HasValue)
                 {
                     // A cached value skips the unlock and both block reads.
-                    return buffer.GetValueOrDefault();
+                    return buffered_gtin.Value;
                 }
             }
 
@@ -94,10 +93,9 @@ namespace driver_config_common.src.DriverInterfaces.NFC
         {
             if (allow_buffered)
             {
-                long? buffer = buffered_serial;
-                if (buffer.HasValue)
+                if (buffered_serial.HasValue)
                 {
-                    return buffer.GetValueOrDefault();
+                    return buffered_serial.Value;
                 }
             }
 

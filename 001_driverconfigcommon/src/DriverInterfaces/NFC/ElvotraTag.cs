@@ -97,10 +97,9 @@ namespace driver_config_common.src.DriverInterfaces.NFC
         {
             if (allow_buffered)
             {
-                long? buffer = buffered_gtin;
-                if (buffer.HasValue)
+                if (buffered_gtin.HasValue)
                 {
-                    return buffer.GetValueOrDefault();
+                    return buffered_gtin.Value;
                 }
             }
 
@@ -138,10 +137,9 @@ namespace driver_config_common.src.DriverInterfaces.NFC
         {
             if (allow_buffered)
             {
-                long? buffer = buffered_serial;
-                if (buffer.HasValue)
+                if (buffered_serial.HasValue)
                 {
-                    return buffer.GetValueOrDefault();
+                    return buffered_serial.Value;
                 }
             }
 
