@@ -12,7 +12,6 @@ namespace driver_config_common.src.MVVM
         public DelegateCommand(Action action, Action<bool> signal_busy)
             : this(action, null, signal_busy)
         {
-            _signal_busy = signal_busy;
         }
 
         /// <summary>

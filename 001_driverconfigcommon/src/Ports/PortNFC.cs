@@ -186,10 +186,10 @@ namespace driver_config_common.Ports
                 // error; otherwise a positive status byte is logged.
                 if (inventory == null)
                 {
-                    int EC = rm.GetReaderImpl().GetLastError();
-                    if (EC < 0)
+                    int errorCode = rm.GetReaderImpl().GetLastError();
+                    if (errorCode < 0)
                     {
-                        logger.Error(rm.GetReaderImpl().GetErrorText(EC));
+                        logger.Error(rm.GetReaderImpl().GetErrorText(errorCode));
                     }
                     else
                     {

@@ -22,13 +22,13 @@ namespace driver_config_common.Ports
         // and is used here to simplify reading/writing because we use the same codepath for serial and USB
         private byte[] m_outputBuffer;
 
-        private readonly string PortName;
+        private readonly string portName;
         private SerialPort m_serialPort;
         private bool disposed;
 
         public PortSerial(string portName)
         {
-            this.PortName = portName;
+            this.portName = portName;
         }
 
         public override bool Open()
@@ -41,7 +41,7 @@ namespace driver_config_common.Ports
                     // Send copies the length byte plus the payload into this buffer, so a payload
                     // longer than 36 bytes overruns it.
                     m_outputBuffer = new byte[37];
-                    this.m_serialPort = new SerialPort(PortName, 19200);
+                    this.m_serialPort = new SerialPort(portName, 19200);
                     this.m_serialPort.RtsEnable = true;
                     // Send and Recv turn these timeouts into IOException, which Open catches as a
                     // failed handshake.
@@ -78,7 +78,7 @@ namespace driver_config_common.Ports
                     // The enable button in the Commissioning Tool will be disabled when ARGS
                     // or DALI is busy, so this command will only be sent when the adapter 
                     // is actually available for us.
-                    byte[] commandStreaming = { (byte)0x82, (byte)2, (byte)0x00 };
+                    byte[] commandStreaming = { 0x82, 2, 0x00 };
                     // The exchange only has to finish without a timeout. A zero-length reply makes
                     // Recv return null, and that still counts as success.
                     Send(commandStreaming);
@@ -145,9 +145,9 @@ namespace driver_config_common.Ports
 // byte counting rather than a zero-padded report.
             m_outputBuffer [0] = (byte)bytes.Length;
             int index = 1;
-            foreach (byte gts_byte in bytes)
+            foreach (byte data_byte in bytes)
             {
-                m_outputBuffer[index] = gts_byte;
+                m_outputBuffer[index] = data_byte;
                 index++;
             }
             try
@@ -238,7 +238,7 @@ namespace driver_config_common.Ports
         }
         public override string GetName()
         {
-            return this.PortName;
+            return this.portName;
         }
         public override bool GetDevicePresent()
         {

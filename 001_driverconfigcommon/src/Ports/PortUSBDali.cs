@@ -142,9 +142,9 @@ namespace driver_config_common.Ports
             this.m_outputReportBuffer[0] = 0; // Set the report ID (for composite devices)
             this.m_outputReportBuffer[1] = (byte)bytes.Length;
             int index = 2;
-            foreach (byte gts_byte in bytes)
+            foreach (byte data_byte in bytes)
             {
-                this.m_outputReportBuffer[index++] = gts_byte;
+                this.m_outputReportBuffer[index++] = data_byte;
             }
             try
             {

@@ -145,7 +145,7 @@ namespace driver_config_common.src.Updating
 
         public UpdateDevicesJsonResult AutoUpdateDevicesJson()
         {
-            bool no;
+            bool updateDeclined;
             var (devicesJsonUpdateNeed, newObj, localConfigVersion) = updateInquirer.CheckForDevicesJsonUpdateNeed();
 
             if (devicesJsonUpdateNeed == UpdateInquirer.DevicesJsonUpdateNeed.ALREADY_LATEST)
@@ -159,7 +159,7 @@ namespace driver_config_common.src.Updating
                 return UpdateDevicesJsonResult.ERROR_COMPATIBILITY;
             } else if (devicesJsonUpdateNeed == UpdateInquirer.DevicesJsonUpdateNeed.UPDATE_AVAILABLE)
             {
-                no = false;
+                updateDeclined = false;
                 disp.Dispatch(delegate
                 {
                     if (MessageBox.Show("A new version of " + appNames_.AppName + " definition file is available. Do you want to update? (Update is recommend)",
@@ -167,11 +167,11 @@ namespace driver_config_common.src.Updating
                                         MessageBoxButton.YesNo,
                                         MessageBoxImage.Asterisk) == MessageBoxResult.No)
                     {
-                        no = true;
+                        updateDeclined = true;
                     }
                 });
 
-                if (no)
+                if (updateDeclined)
                 {
                     return UpdateDevicesJsonResult.NOT_WANTED;
                 }

@@ -21,14 +21,14 @@ namespace driver_config_common.src.Ports.USB
         private List<UsbManager.ScanListItem> knownFeigAdapters = new List<UsbManager.ScanListItem>();
         private List<ICompatiblePort> knownPortList = new List<ICompatiblePort>();
         private static Logger logger = LogManager.GetCurrentClassLogger();
-        private USBWatcher Usbwatcher;
+        private USBWatcher usbWatcher;
         private ElvotraTagFactory tagFactory;
         
         #endregion
 
         public PortWatcher(USBWatcher uw, ElvotraTagFactory factory)
         {
-            Usbwatcher = uw;
+            usbWatcher = uw;
             tagFactory = factory;
         }
 
@@ -38,7 +38,7 @@ namespace driver_config_common.src.Ports.USB
         /// </summary>
         ~PortWatcher()
         {
-            Usbwatcher = null;
+            usbWatcher = null;
             Dispose(false);
         }
 
@@ -51,12 +51,12 @@ namespace driver_config_common.src.Ports.USB
         public event PortsUpdateCallback PortsUpdated
         {
             // Forwards events from USBWatcher
-            add => Usbwatcher.PortsUpdated += value;
-            remove => Usbwatcher.PortsUpdated -= value;
+            add => usbWatcher.PortsUpdated += value;
+            remove => usbWatcher.PortsUpdated -= value;
         }
 
         /// <summary>
-        /// Get the current list of available ports. Information from Usbwatcher is converted so that only known ports are manages.
+        /// Get the current list of available ports. Information from usbWatcher is converted so that only known ports are manages.
         /// </summary>
         /// <returns>List of compatible ports</returns>
         public List<ICompatiblePort> getPorts()
@@ -188,11 +188,10 @@ namespace driver_config_common.src.Ports.USB
         {
             List<PortUSBDali> knownPorts = knownPortList
             .OfType<PortUSBDali>()
-            .Cast<PortUSBDali>()
             .ToList();
 
             List<CompatibleUSBAdapter> availableDevices = RemoveUSBNFCAdapters(
-                Usbwatcher.GetUSBAdapters());
+                usbWatcher.GetUSBAdapters());
             List<PortUSBDali> devicePorts = new List<PortUSBDali>();
 
             foreach (CompatibleUSBAdapter device in availableDevices)
@@ -202,15 +201,13 @@ namespace driver_config_common.src.Ports.USB
 
             var comparer = new DaliComparer();
 
-            // ar holds known ports whose device path is no longer reported, and rr holds reported
+            // removedPorts holds known ports whose device path is no longer reported, and addedPorts holds reported
             // devices that are not yet known. Both are compared by device path only.
-            List<PortUSBDali> ar = knownPorts
+            List<PortUSBDali> removedPorts = knownPorts
                 .Except(devicePorts, comparer)
-                .Cast<PortUSBDali>()
                 .ToList();
-            List<PortUSBDali> rr = devicePorts
+            List<PortUSBDali> addedPorts = devicePorts
                 .Except(knownPorts, comparer)
-                .Cast<PortUSBDali>()
                 .ToList();
 
             // Reverse loop to kick out the right ports from array.
@@ -221,7 +218,7 @@ namespace driver_config_common.src.Ports.USB
                 PortUSBDali port = knownPortList[i] as PortUSBDali;
                 if (port != null)
                 {
-                    foreach (PortUSBDali p in ar)
+                    foreach (PortUSBDali p in removedPorts)
                     {
                         if (port.GetDevicePath() == p.GetDevicePath())
                         {
@@ -234,7 +231,7 @@ namespace driver_config_common.src.Ports.USB
 
             // Only newly reported devices are added. Fresh PortUSBDali objects for devices already
             // known are dropped, so existing ports keep their open state.
-            foreach (PortUSBDali p in rr)
+            foreach (PortUSBDali p in addedPorts)
             {
                 knownPortList.Add(p);
             }
@@ -316,7 +313,7 @@ namespace driver_config_common.src.Ports.USB
                 {
                     // The USBWatcher is disposed here too, so it must not be shared with another
                     // owner.
-                    Usbwatcher.Dispose();
+                    usbWatcher.Dispose();
                     foreach (ICompatiblePort p in knownPortList)
                     {
                         p.Dispose();
