@@ -229,8 +229,8 @@ namespace Elvotra
 
 				ReadyToUploadDriversFound?.Invoke();
 
-				// Tags are uploaded one after another; i is declared in the loop, so each callback
-				// captures its own index.
+				// Tags are uploaded one after another; the callbacks run during the upload call, so
+				// they report the index of the tag being uploaded.
 				for (int i = 0; i < tags.Count; ++i)
 				{
 					UploadVerifyResult? result = singleAutoUploader.NFCAutomaticUpload(

@@ -106,7 +106,7 @@ namespace NPP
                 // deviceHexType is the GTIN read from the configuration file. Compatibility is
                 // therefore checked against the file's product and software version.
                 var autoUploader = new AutoUploader(
-                    new driver_config_common.src.Driver.DriverCompatibilityChecker(productDescriptionProvider, deviceHexType, swVersion),
+                    new DriverCompatibilityChecker(productDescriptionProvider, deviceHexType, swVersion),
                     port,
                     singleUploader,
                     new AutoUploader.UploadVerifyResultConverter(),
@@ -114,7 +114,7 @@ namespace NPP
 
                 autoUploader.ReadyToUploadDriversFound += () => { console.WriteLine("Compatible driver to program found ", ConsoleSeverity.Normal); };
                 autoUploader.UploadStarted += (uint dev_index, long serial) => { console.WriteLine($"Upload started to driver serial number {serial}", ConsoleSeverity.Normal); };
-                autoUploader.VerifyStarted += (uint dev_index) => { console.WriteLine($"Configuration verification started", ConsoleSeverity.Normal); }; ;
+                autoUploader.VerifyStarted += (uint dev_index) => { console.WriteLine($"Configuration verification started", ConsoleSeverity.Normal); };
 
                 if (!settings.ScanningModeRequested)
                 {
@@ -264,7 +264,7 @@ namespace NPP
                         case AutoUploader.AutoUploadResult.SomeFailures:
                             console.WriteLine($"Driver upload failed to driver. Trying again.", ConsoleSeverity.Fail);
                             break;
-                    };
+                    }
                 }
                 else
                 {
@@ -276,13 +276,7 @@ namespace NPP
 
             // Scanning mode always returns SUCCESS once Escape is pressed, whatever the individual
             // drivers returned.
-            ZalviRel.ProgramReturnCodes final_result;
-
-            {
-                final_result = ZalviRel.ProgramReturnCodes.SUCCESS;
-            }
-
-            return final_result;
+            return ZalviRel.ProgramReturnCodes.SUCCESS;
         }
 
         /// <summary>
@@ -302,7 +296,6 @@ namespace NPP
             switch (last_call_result)
             {
                 case AutoUploader.AutoUploadResult.Success:
-                    tags_set_written_by_session_during_latest_poll = auto_upload_response.uploadResults.Select(e => e.Serial).ToList();
                     console.WriteLine("Verify ok!", ConsoleSeverity.Success);
                     return ZalviRel.ProgramReturnCodes.SUCCESS;
                 case AutoUploader.AutoUploadResult.NoTags:
@@ -322,7 +315,7 @@ namespace NPP
                 default:
                     console.WriteLine($"Other error occured", ConsoleSeverity.Fail);
                     return ZalviRel.ProgramReturnCodes.ERROR_UNKNOWN;
-            };
+            }
         }
 
         /// <summary>

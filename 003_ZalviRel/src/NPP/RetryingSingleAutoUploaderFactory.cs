@@ -47,9 +47,9 @@ namespace NPP
             // The same mode calculator instance goes to both the downloader and the uploader, so
             // both work out the available modes the same way.
             var modeAvailabilityCalculator = new AvailableModeCalculator();
-            // Despite its name, this object reads the driver's current parameters back; the
-            // uploader uses it to compare and verify.
-            UniversalParameterDownloader dwUploader =
+            // This object reads the driver's current parameters back; the uploader uses it to
+            // compare and verify.
+            UniversalParameterDownloader paramDownloader =
                 new UniversalParameterDownloader(
                     tis: txInfoStore,
                     ipl: new InfineonParameterLoader(),
@@ -61,7 +61,7 @@ namespace NPP
             return new SingleAutoUploader(
                 mainConfig: config,
                 pdl: descriptionLoader,
-                uParamDownloader: dwUploader,
+                uParamDownloader: paramDownloader,
                 exec: upUploader,
                 get_cv: verifierFunc,
                 opt: bufferOptimizer,

@@ -4,18 +4,18 @@ using RawPrint;
 namespace ZalviRel.Printing
 {
     /// <summary>
-    /// Интерфейс для РОУ-принтерисации.
-    /// ROW-Printing interface.
+    /// Интерфейс для RAW-печати.
+    /// RAW-Printing interface.
     /// </summary>
     internal interface IRawStreamPrinter
     {
-        /// <summary>Печатает ROW-поток</summary>
+        /// <summary>Печатает RAW-поток</summary>
         /// <param name="stream">Поток, предположительно содержащий данные для этикеток</param>
         /// <param name="documentName">Название документа</param>
         /// <returns>
         ///   <c>true</c> когда печать успешна,<c>false</c> -- если нет.
         /// </returns>
-        /// Prints ROW-stream
+        /// Prints RAW-stream
         bool PrintRawStream(Stream stream, string documentName);
     }
 }

@@ -33,8 +33,7 @@ namespace ZalviRel.Printing
                     UInt32 current_now = Convert.ToUInt32(variables["outputCurrent"]);
                     // A selection byte of 1 is labelled as SW using outputCurrent. That key must
                     // be present, or the indexer throws KeyNotFoundException.
-                    ChannelLabelCurrentValue ret = new(ChannelLabelCurrentValue.Method.SW, Convert.ToUInt32(current_now));
-                    return ret;
+                    return new(ChannelLabelCurrentValue.Method.SW, current_now);
                 }
                 else
                 {
@@ -58,8 +57,7 @@ namespace ZalviRel.Printing
             if (variables.ContainsKey("isetBySw") && (false == (bool)variables["isetBySw"]))
             {
                 // Resistor setting
-                ChannelLabelCurrentValue ret = new(ChannelLabelCurrentValue.Method.Resistance);
-                return ret;
+                return new(ChannelLabelCurrentValue.Method.Resistance);
             }
 
             // isetBySw must hold a bool, or the cast above throws. When it is false, Resistance
@@ -68,23 +66,20 @@ namespace ZalviRel.Printing
             if (variables.TryGetValue("outputCurrent", out var obj))
             {
                 // SW method
-                ChannelLabelCurrentValue ret = new(ChannelLabelCurrentValue.Method.SW, Convert.ToUInt32(obj));
-                return ret;
+                return new(ChannelLabelCurrentValue.Method.SW, Convert.ToUInt32(obj));
             }
             // The _3 pair is tried before the _2 pair. Both channels of a pair must be present.
             if (variables.TryGetValue("DualDrivingCurrent_3_outputCurrent_1", out var obj1) &&
                 variables.TryGetValue("DualDrivingCurrent_3_outputCurrent_2", out var obj2))
             {
                 // Dual channel
-                ChannelLabelCurrentValue ret = new(ChannelLabelCurrentValue.Method.DualChannelSw, Convert.ToUInt32(obj1), Convert.ToUInt32(obj2));
-                return ret;
+                return new(ChannelLabelCurrentValue.Method.DualChannelSw, Convert.ToUInt32(obj1), Convert.ToUInt32(obj2));
             }
             if (variables.TryGetValue("DualDrivingCurrent_2_outputCurrent_1", out var obj1_2) &&
                 variables.TryGetValue("DualDrivingCurrent_2_outputCurrent_2", out var obj2_2))
             {
                 // Dual channel
-                ChannelLabelCurrentValue ret = new(ChannelLabelCurrentValue.Method.DualChannelSw, Convert.ToUInt32(obj1_2), Convert.ToUInt32(obj2_2));
-                return ret;
+                return new(ChannelLabelCurrentValue.Method.DualChannelSw, Convert.ToUInt32(obj1_2), Convert.ToUInt32(obj2_2));
             }
             return null;
         }

@@ -16,10 +16,8 @@ namespace ZalviRel.Printing
         public bool PrintLabel(Label label)
         {
             var zplGenerator = new ZPLGenerator();
-            {
-                using var labelStream = zplGenerator.GenerateZPL(label);
-                    return streamPrinter.PrintRawStream(labelStream, $"Label for serial no {label.SerialNumber}");
-            }
+            using var labelStream = zplGenerator.GenerateZPL(label);
+            return streamPrinter.PrintRawStream(labelStream, $"Label for serial no {label.SerialNumber}");
         }
 
         private readonly IRawStreamPrinter streamPrinter;

@@ -23,9 +23,7 @@ namespace ZalviRel.Printing
             // order. Null is returned when none has one.
             foreach (var instance in modeConfig.Keys)
             {
-                // The cast throws InvalidCastException unless AsDictionary is a Dictionary<string,
-                // object>.
-                var current = instanceCurrentSniffer.GetCurrent((Dictionary<string, object>)modeConfig[instance].AsDictionary);
+                var current = instanceCurrentSniffer.GetCurrent(modeConfig[instance].AsDictionary);
                 if (current != null)
                 {
                     return current;

@@ -22,10 +22,10 @@ namespace ZalviRel.Printing
                 // Both lists are made now, so the queues and the server can be released here.
                 var queues = server
                     .GetPrintQueues(new[] { EnumeratedPrintQueueTypes.Local, EnumeratedPrintQueueTypes.Connections }).ToList();
-                var printQues = queues.Select(e => converter.Convert(e)).ToList();
+                var printers = queues.Select(e => converter.Convert(e)).ToList();
                 queues.ForEach(queue => queue.Dispose());
 
-                return printQues;
+                return printers;
             }
         }
     }
@@ -37,9 +37,7 @@ namespace ZalviRel.Printing
     {
         public QueriedPrinterInfo Convert(PrintQueue queue)
         {
-            var printerInfo = new QueriedPrinterInfo(queue.Name);
-
-            return printerInfo;
+            return new QueriedPrinterInfo(queue.Name);
         }
     }
 

@@ -149,14 +149,14 @@ namespace ZalviRel.Printing
 			else
 			{
 				// Shown when there is no current value.
-				string tmp = "-";
+				string currentText = "-";
 				if (label.Current != null)
 				{
-					tmp = label.Current.ToString();
+					currentText = label.Current.ToString();
 				}
 
 				template_str = singleCurrentValueTemplate
-					.Replace("_CURRENTSTRING_", tmp)
+					.Replace("_CURRENTSTRING_", currentText)
 					.Replace("_DATESTRING_", label.Date)
 					.Replace("_FREETEXT1_", label.FreeText1)
 					.Replace("_FREETEXT2_", label.FreeText2);

@@ -155,7 +155,7 @@ namespace ZalviRel.ViewModels
         {
             // Parses the displayed size back into numbers, e.g. "30 mm x 15 mm" gives width 30 and
             // height 15.
-            var labelDims = LabelDimensions.FromString(SelectedLabelSize.ToString());
+            var labelDims = LabelDimensions.FromString(SelectedLabelSize);
             return new PrintingSettingsWindowResult(
                 SelectedPrinter,
                 labelDims,
