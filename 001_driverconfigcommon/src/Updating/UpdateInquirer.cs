@@ -66,8 +66,7 @@ namespace driver_config_common.src.Updating
 
         public (bool, string, string) CheckForProgramUpdates()
         {
-            JObject currentProgramInfo = null;
-            if (DownloadJson(fileNames.cloud_programversioninfo, out currentProgramInfo) == DownloadJsonResult.SUCCESS)
+            if (DownloadJson(fileNames.cloud_programversioninfo, out JObject currentProgramInfo) == DownloadJsonResult.SUCCESS)
             {
                 JObject obj = ParseCurrentProgramInfo(currentProgramInfo);
 
@@ -93,8 +92,7 @@ namespace driver_config_common.src.Updating
 
         public (DevicesJsonUpdateNeed, JObject, Version) CheckForDevicesJsonUpdateNeed()
         {
-            JObject obj = null;
-            if (DownloadJson(fileNames.cloud_deviceconfig_path, out obj) == DownloadJsonResult.SUCCESS)
+            if (DownloadJson(fileNames.cloud_deviceconfig_path, out JObject obj) == DownloadJsonResult.SUCCESS)
             {
                 int remoteJsonAPIVersion = obj.GetValue("configAPIVersion").Value<int>();
 

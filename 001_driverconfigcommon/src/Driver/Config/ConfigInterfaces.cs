@@ -42,14 +42,14 @@ namespace driver_config_common.src.Driver.Config
 
     public interface IDynamicVariables
     {
-        object GetValue(object key, bool read_data = false);
+        object GetValue(object key, bool isDynamicVariable = false);
         object GetValueNoThrow(object key, bool isDynamicVariable = false);
         bool GetBoolValue(object key, bool isDynamicVariable = false);
-        byte GetByteValue(object key, bool read_data = false);
+        byte GetByteValue(object key, bool isDynamicVariable = false);
         /// <summary>
         /// Returns a nullable byte; what null means is left to the implementation.
         /// </summary>
-        byte? SetValue(string key, object value, bool save_data = false);
+        byte? SetValue(string key, object value, bool isNative = false);
     }
 
     /// <summary>
@@ -61,7 +61,7 @@ namespace driver_config_common.src.Driver.Config
         void Reset();
 
         ushort GetUInt16Value(object key, bool isDynamicVariable = false);
-        long GetLongValue(object key, bool read_data = false);
+        long GetLongValue(object key, bool isDynamicVariable = false);
 
         void RemoveKey(string key);
 

@@ -43,8 +43,7 @@ namespace driver_config_common.src.Driver.IO
                 throw new NotImplementedException("Reading bytes from parameter mapped DALI not supported");
             }
 
-            var result = ReadMappedParameterDali_ToDefaultLong(this.daliEndpoint, p);
-            return result;
+            return ReadMappedParameterDali_ToDefaultLong(this.daliEndpoint, p);
         }
 
         private object ReadMappedParameterDali_ToDefaultLong(IDaliEndpoint daliEndpoint, ParameterMap.Parameter p)

@@ -70,22 +70,22 @@ namespace driver_config_common.src.Driver.IO
         
         private void CMultiplyWithPowerOfTenScale(IInstanceConfig config, string[] arguments)
         {
-            long a = config.GetLongValue(arguments[0], read_data: true);
+            long a = config.GetLongValue(arguments[0], isDynamicVariable: true);
             // The stored byte is reinterpreted as signed, so 0xFE gives an exponent of -2. For
             // example, a = 1234 with exponent -2 yields 12.34.
-            sbyte power_of_ten_exp = (sbyte)config.GetByteValue(arguments[1], read_data: true);
+            sbyte power_of_ten_exp = (sbyte)config.GetByteValue(arguments[1], isDynamicVariable: true);
             double product = a * Math.Pow(10, power_of_ten_exp);
             string targetIdentifier = arguments[2];
-            // The product is stored with save_data false.
-            config.SetValue(targetIdentifier, product, save_data: false);
+            // The product is stored with isNative false.
+            config.SetValue(targetIdentifier, product, isNative: false);
         }
 
         private static void CSumInteger(IInstanceConfig config, string[] arguments)
         {
             long augend, addend;
             try {
-                augend = config.GetLongValue(arguments[0], read_data: true);
-                // Only the first operand is read with read_data: true.
+                augend = config.GetLongValue(arguments[0], isDynamicVariable: true);
+                // Only the first operand is read with isDynamicVariable: true.
                 addend = config.GetLongValue(arguments[1]);
             } catch (FormatException) {
                 logger.Error("CSumInteger couldn't convert values with arguments '" + string.Join(", ", arguments) + "'");
@@ -103,7 +103,7 @@ namespace driver_config_common.src.Driver.IO
         {
             long minuend, subtrahend;
             try {
-                minuend = config.GetLongValue(arguments[0], read_data: true);
+                minuend = config.GetLongValue(arguments[0], isDynamicVariable: true);
                 subtrahend = config.GetLongValue(arguments[1]);
             } catch (FormatException) {
                 logger.Error("CSubtractInteger couldn't convert values with arguments '" + string.Join(", ", arguments) + "'");
@@ -128,7 +128,7 @@ namespace driver_config_common.src.Driver.IO
             // "12" gives 1.
             uint num_bytes = Convert.ToUInt32(bit_size_field) / 8;
 
-            var value = config.GetLongValue(source_id, read_data: true);
+            var value = config.GetLongValue(source_id, isDynamicVariable: true);
             // BitConverter uses machine byte order, little-endian on .NET Framework on x86/x64, so
             // taking the first num_bytes keeps the low-order bytes. For example, 0x1234 with 16
             // bits gives { 0x34, 0x12 }. Higher bytes are dropped silently.
@@ -137,7 +137,7 @@ namespace driver_config_common.src.Driver.IO
 
             Array.Copy(value_bytes, cut_bytes, num_bytes);
             
-            config.SetValue(target_id, cut_bytes, save_data: true);
+            config.SetValue(target_id, cut_bytes, isNative: true);
         }
 
         /// <summary>
@@ -162,7 +162,7 @@ namespace driver_config_common.src.Driver.IO
             for (int i = 0; i < num_channels; i++)
             {
                 var source_id = arguments[i + 1];
-                var value = config.GetLongValue(source_id, read_data: true);
+                var value = config.GetLongValue(source_id, isDynamicVariable: true);
                 var value_bytes = BitConverter.GetBytes(value);
                 var single_value_bytes = new byte[num_bytes];
 
@@ -175,7 +175,7 @@ namespace driver_config_common.src.Driver.IO
 
             var target_id = arguments.Last();
             
-            config.SetValue(target_id, cut_bytes, save_data: true);
+            config.SetValue(target_id, cut_bytes, isNative: true);
         }
 
         /// <summary>
@@ -219,7 +219,7 @@ namespace driver_config_common.src.Driver.IO
                         " value {0} was over max.", value));
                 }
 
-                config.SetValue(target_id, value, save_data: true);
+                config.SetValue(target_id, value, isNative: true);
             }
         }
 
@@ -239,7 +239,7 @@ namespace driver_config_common.src.Driver.IO
                     " value {0} was over max.", value));
             }
 
-            config.SetValue(target_id, (Int64)value, save_data: true);
+            config.SetValue(target_id, (Int64)value, isNative: true);
        }
         
         /// <summary>
@@ -256,7 +256,7 @@ namespace driver_config_common.src.Driver.IO
             var unscaled_value = GetUInt64(bytes, 1);
             sbyte exp = (sbyte)bytes[0];
             var value = Math.Pow(10, exp) * unscaled_value;
-            config.SetValue(target_id, value, save_data: true);
+            config.SetValue(target_id, value, isNative: true);
         }
 
         /// <summary>
@@ -285,9 +285,7 @@ namespace driver_config_common.src.Driver.IO
         private static byte[] GetBytes(IInstanceConfig config, string source_id){
             // The source value must be a byte[], otherwise the cast throws. ToArray copies it, so
             // callers never touch the stored array.
-            byte[] bytes = ((byte[])config.GetValue(source_id)).ToArray();
-
-            return bytes;
+            return ((byte[])config.GetValue(source_id)).ToArray();
         }
         
         private static void CMultiplyByConstant(IInstanceConfig config, string[] arguments)
@@ -319,12 +317,12 @@ namespace driver_config_common.src.Driver.IO
 
             foreach (string id in arguments.Take(arguments.Length - 1))
             {
-                sum += Convert.ToDouble(config.GetValue(id, read_data: true));
+                sum += Convert.ToDouble(config.GetValue(id, isDynamicVariable: true));
             }
             
             var targetIdentifier = arguments.Last();
 
-            config.SetValue(targetIdentifier, sum, save_data: true);
+            config.SetValue(targetIdentifier, sum, isNative: true);
         }
         
         /// <summary>
@@ -333,8 +331,8 @@ namespace driver_config_common.src.Driver.IO
         /// </summary>
         private static void CDualDrivingCurrentScaling_FromCurrentValues(IInstanceConfig config, string[] arguments)
         {
-            long a = config.GetLongValue(arguments[0], read_data: true);
-            long b = config.GetLongValue(arguments[1], read_data: true);
+            long a = config.GetLongValue(arguments[0], isDynamicVariable: true);
+            long b = config.GetLongValue(arguments[1], isDynamicVariable: true);
 
             MultiChannelCurrentSettings currentSettings = new MultiChannelCurrentSettings()
             {
@@ -343,9 +341,9 @@ namespace driver_config_common.src.Driver.IO
 
             var scaledData = MultiChannelScalingCalculator.GetBaseCurrentAndScales(currentSettings);
 
-            config.SetValue(arguments[2], scaledData.base_current, save_data: true);
-            config.SetValue(arguments[3], scaledData.scale_values[0], save_data: true);
-            config.SetValue(arguments[4], scaledData.scale_values[1], save_data: true);
+            config.SetValue(arguments[2], scaledData.base_current, isNative: true);
+            config.SetValue(arguments[3], scaledData.scale_values[0], isNative: true);
+            config.SetValue(arguments[4], scaledData.scale_values[1], isNative: true);
         }
 
         /// <summary>
@@ -356,16 +354,16 @@ namespace driver_config_common.src.Driver.IO
         {
             MultiChannelCurrentScaleData scaledData = new MultiChannelCurrentScaleData
             {
-                base_current = (ushort) config.GetLongValue(arguments[0], read_data: true),
+                base_current = (ushort) config.GetLongValue(arguments[0], isDynamicVariable: true),
                 scale_values = new byte[2],
             };
-            scaledData.scale_values[0] = config.GetByteValue(arguments[1], read_data: true);
-            scaledData.scale_values[1] = config.GetByteValue(arguments[2], read_data: true);
+            scaledData.scale_values[0] = config.GetByteValue(arguments[1], isDynamicVariable: true);
+            scaledData.scale_values[1] = config.GetByteValue(arguments[2], isDynamicVariable: true);
 
             var currentSettings = MultiChannelScalingCalculator.GetCurrentValuesFromRawValues(scaledData);
 
-            config.SetValue(arguments[3], (double)currentSettings.current_values[0], save_data: true);
-            config.SetValue(arguments[4], (double)currentSettings.current_values[1], save_data: true);
+            config.SetValue(arguments[3], (double)currentSettings.current_values[0], isNative: true);
+            config.SetValue(arguments[4], (double)currentSettings.current_values[1], isNative: true);
         }
     }
 }

@@ -185,7 +185,7 @@ namespace driver_config_common.src.DriverInterfaces.NFC
             }
 
             List<byte> deviceBuffer = new List<byte>();
-            byte[] temp = new byte[4];
+            byte[] temp;
 
             for (byte bank = 0; bank < numBanks; bank++)
             {

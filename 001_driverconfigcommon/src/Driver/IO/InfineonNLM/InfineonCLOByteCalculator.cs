@@ -47,8 +47,7 @@ namespace driver_config_common.src.Driver.IO.InfineonNLM
         public InfineonRefPointBytes GetRefPointBytesForTwoPointCLO(uint dc, uint otc)
         {
             (uint dc, uint otc)[] points = referencePointCalculator.GetPointsWhenSettingCLO_EndingPoint(dc, otc);
-            InfineonRefPointBytes bytes = refPointSerializer.GetReferencePointBytes(points);
-            return bytes;
+            return refPointSerializer.GetReferencePointBytes(points);
         }
     }
 }
