@@ -22,13 +22,13 @@ namespace Tests
                 Assert.Equal("LED driver 350-1050 mA, ST tag", vm.ProductName);
                 Assert.Equal("st_driver_700mA", vm.ConfigurationName);
 
-                vm.AutomaticWriteModeCommand.Execute(null);
+                env.Click(vm.AutomaticWriteModeCommand);
                 Assert.True(vm.AutomaticWriteMode);
                 env.WaitFor(() => vm.NFCShortStatusBoxItems.Contains("10000001: " + LanguageDefinition.NfcOk));
                 Assert.Equal("10000001", vm.SerialNumber);
                 Assert.Equal(new[] { 700 & 0xFF, 700 >> 8 }, TestEnvironment.TagData(tag).Skip(200).Take(2));
 
-                vm.AutomaticWriteModeCommand.Execute(null);
+                env.Click(vm.AutomaticWriteModeCommand);
                 Assert.False(vm.AutomaticWriteMode);
             }
         }
@@ -45,7 +45,7 @@ namespace Tests
 
                 Assert.Equal(new[] { LanguageDefinition.NotificationNppConfigLoadFail }, env.Messages.Messages);
                 Assert.Null(vm.ProductName);
-                vm.AutomaticWriteModeCommand.Execute(null);
+                env.Click(vm.AutomaticWriteModeCommand);
                 Assert.False(vm.AutomaticWriteMode);
             }
         }
@@ -61,7 +61,7 @@ namespace Tests
                 vm.LoadConfigurationCommand.Execute(null);
                 env.BatchSize.Settings = new BatchSizeSettings(2, false, 0);
 
-                vm.AutomaticBatchWriteModeCommand.Execute(null);
+                env.Click(vm.AutomaticBatchWriteModeCommand);
                 Assert.True(vm.AutomaticBatchWriteMode);
                 env.WaitFor(() => vm.NFCShortStatusBoxItems.Count == 1);
 

@@ -121,9 +121,18 @@ namespace Tests
         {
             FileSelector.OpenPath = Sample(configuration);
             vm.LoadConfigurationCommand.Execute(null);
-            vm.AutomaticWriteModeCommand.Execute(null);
+            Click(vm.AutomaticWriteModeCommand);
             WaitFor(() => vm.NFCShortStatusBoxItems.Any());
-            vm.AutomaticWriteModeCommand.Execute(null);
+            Click(vm.AutomaticWriteModeCommand);
+        }
+
+        /// <summary>
+        /// Runs a command on the dispatcher, as a click runs it on the window's thread, so a poll
+        /// that ends meanwhile is shown only after the command.
+        /// </summary>
+        public void Click(System.Windows.Input.ICommand command)
+        {
+            Dispatcher.Dispatch(() => command.Execute(null));
         }
 
         /// <summary>
